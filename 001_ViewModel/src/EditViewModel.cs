@@ -127,8 +127,8 @@ namespace ViewModel
                     // The point-block layout is fixed at eight A1 units and two A2 units. Each
                     // unit is copied, so no two entries share an instance.
                     case "点式":
-                        MyUnit unit1 = new MyUnit(4.2, 6.9, MyPlane.Original, "A1");
-                        MyUnit unit2 = new MyUnit(8.4, 6.9, MyPlane.Original, "A2");
+                        MyUnit unit1 = new MyUnit(4.2, 6.9, MyPlane.Original, "A1", "");
+                        MyUnit unit2 = new MyUnit(8.4, 6.9, MyPlane.Original, "A2", "");
                         for (int i = 0; i < 8; ++i)
                             newBuildingPrototype.Units.Add(new MyUnit(unit1));
                         for (int i = 0; i < 2; ++i)

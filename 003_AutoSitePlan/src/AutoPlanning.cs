@@ -1,4 +1,3 @@
-using MyArgs;
 using FileManagerUI;
 using FileManagerUI.Tools;
 using Rhino;
@@ -12,7 +11,7 @@ using ViewModel;
 
 namespace AutoSitePlan
 {
-    [CommandStyle(Style.ScriptRunner)]
+    [CommandStyle(Rhino.Commands.Style.ScriptRunner)]
     public class AutoPlanning:Command
     {
         public AutoPlanning() { Instance = this; }

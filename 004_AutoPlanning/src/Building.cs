@@ -2451,4 +2451,20 @@ namespace AutoPlanning
 
         }
     }
+    /// <summary>
+    /// A point with its parameter on the bound and its index among the corners.
+    /// </summary>
+    public class f<T1, T2, T3>
+    {
+        public T1 point;
+        public T2 T;
+        public T3 Index;
+
+        public f(T1 point, T2 t, T3 index)
+        {
+            this.point = point;
+            this.T = t;
+            this.Index = index;
+        }
+    }
 }

@@ -20,3 +20,13 @@ namespace AutoPlanning
         }
     }
 }
+
+namespace AutoPlanning
+{
+    public enum LevelType
+    {
+        BottomFloor,
+        StandardFloor,
+        RefugeFloor
+    }
+}

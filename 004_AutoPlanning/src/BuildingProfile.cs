@@ -316,7 +316,7 @@ namespace AutoPlanning
                     }
                     //然后更改boundPts2
                     boundPts2 = new Polyline(profilePts2);
-                    var boundingProfile2 = boundPts2.MiniBoundingBox();
+                    var boundingProfile2 = MyToolkit.Geometry_2D.MiniBoundingBox(boundPts2);
                     // The zone offset is measured from the current Plane origin in world terms, so
                     // the zone is tied to where the building sits when the split is made.
                     var boundingProfileOffsetVector2 = boundingProfile2[0] - this.Plane.Origin;
@@ -326,7 +326,7 @@ namespace AutoPlanning
                 else
                 {
                     this.MainFacadeControlPtIdxs.Add(pt1Idxs);
-                    var boundingProfile1 = boundPts1.MiniBoundingBox();
+                    var boundingProfile1 = MyToolkit.Geometry_2D.MiniBoundingBox(boundPts1);
                     var boundingProfileOffsetVector1 = boundingProfile1[0] - this.Plane.Origin;
                     MainFacadeControlBound mainFacadeControlBoundTower = new MainFacadeControlBound(boundingProfile1, boundingProfileOffsetVector1);
                     MainFacadeControlBounds.Add(mainFacadeControlBoundTower);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Grasshopper.Kernel.Types;
 using Rhino.Display;
 using Rhino.DocObjects;
 using Rhino.Geometry;
@@ -12,7 +11,7 @@ namespace AutoPlanning
     /// Draws buildings, loose geometry, annotations and text on top of the Rhino viewport without
     /// adding objects to the document.
     /// </summary>
-    public class CustomDisplayConduit : DisplayConduit
+    public class CustomDisplayConduit : Rhino.Display.DisplayConduit
     {
         private List<Mesh> _meshes = new List<Mesh>();
         private List<Brep> _breps = new List<Brep>();
@@ -128,7 +127,7 @@ namespace AutoPlanning
                     // Valid buildings are lit white and invalid ones red through emission, so the
                     // colour holds regardless of scene lighting.
                     DisplayMaterial thisMaterial = building.IsValid? trueMaterial : falseMaterial;
-                    foreach (Brep brep in building.RealBreps)
+                    foreach (Brep brep in building.BuildingRealBreps)
                     {
                         e.Display.DrawBrepShaded(brep, thisMaterial);
                         // A wire density of 0 draws only the edges, not isocurves.

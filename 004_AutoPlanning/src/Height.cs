@@ -29,7 +29,7 @@ namespace AutoPlanning
             this.floorCount = floorCount;
             this.groundFloorHeight = groundFloorHeight;
             this.standardFloorHeight = standardFloorHeight;
-            maxHeight = MySiteManager.MysiteObj.MaxHeight;
+            maxHeight = MySiteManager.Instance.MysiteObj.MaxHeight;
             otherHeight = 0;
             // Runs in the constructor, before any caller can set isAviation or siteHeight, so only
             // the roof branch is taken here.

@@ -301,14 +301,14 @@ namespace AutoPlanning
                 }
             }
 
-            MainViewModel.Instance.OutputData = new OutputData();
+            MainViewModel.Instance.OutputData = new ViewModel.Output.OutputData();
 
             SolutionPostCheck();
             // Each option gets one child generation, and index 0 is the editable copy that the
             // view shows. The methods below assume ChildGeneration[0] exists.
             for (int i = 0; i < DesignOptions.Options.Count; i++)
             {
-                DesignOptions.Options[i].DisplayInitialize();
+                DesignOptions.Options[i].DisplayInitialize(false);
                 DesignOptions.Options[i].GetPreview();
                 MainViewModel.Instance.MonoBitmaps.Add(
                     DesignOptions.Options[i].MonoPreview

@@ -4,11 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using AutoPlanning.Command;
 using AutoPlanning.DisplayConduit;
 using AutoPlanning.Manager;
-using AutoPlanning.ModifiedRhinoCommonBeta;
-using AutoPlanning.MyPanel;
 using Rhino;
 using Rhino.Display;
 using Rhino.DocObjects;
@@ -795,7 +792,7 @@ namespace AutoPlanning
                 for (var j = i + 1; j < Buildings.Count; j++)
                 {
                     var b2 = Buildings[j];
-                    var annotations = b1.GetlinearDimension(b2);
+                    var annotations = b1.GetlinearDimension(b2, 100);
                     if (annotations != null)
                         DisplayAnnotation.Add(annotations);
                 }

@@ -205,7 +205,7 @@ namespace AutoPlanning
         /// </summary>
         PolylineCurve GetSouthProfile()
         {
-            var bottom = Volume.GetBrepBottomProfile(out Surface s);
+            var bottom = MyToolkit.Geometry_3D.GetBrepBottomProfile(Volume, out Surface s);
             var longestVec = GetLongestVector(bottom);
             var plane = GetPlane(longestVec);
 

@@ -1,4 +1,3 @@
-using Grasshopper.Kernel.Data;
 using Rhino.Display;
 using Rhino.DocObjects;
 using Rhino.Geometry;
@@ -9,7 +8,7 @@ namespace AutoPlanning
     /// <summary>
     /// Draws pie-chart slices, their legend dots, a white backing and labels as a viewport overlay.
     /// </summary>
-    public class PieChartDisplayConduit : DisplayConduit
+    public class PieChartDisplayConduit : Rhino.Display.DisplayConduit
     {
         private List<Brep> _geos;
         private List<Brep>_dots;

@@ -150,7 +150,7 @@ namespace AutoPlanning
             }
 
             // 使用HashSet<List<int>>处理去重
-            BNumPartitionSet = new HashSet<List<int>>(newPartitionNums, new PreCalculate.ListEqualityComparer());
+            BNumPartitionSet = new HashSet<List<int>>(newPartitionNums, new PreCalculator.ListEqualityComparer());
 
             // Partitions were summed from bNumMin to bNumMax, so every permutation already sums
             // within range; this filter keeps the set bounded to bNumMax if the loop range
@@ -214,6 +214,22 @@ namespace AutoPlanning
             }
         }
 
+
+        /// <summary>
+        /// Two partitions are the same when they hold the same counts in the same order.
+        /// </summary>
+        public class ListEqualityComparer : IEqualityComparer<List<int>>
+        {
+            public bool Equals(List<int> x, List<int> y)
+            {
+                return x.SequenceEqual(y);
+            }
+
+            public int GetHashCode(List<int> list)
+            {
+                return list.Aggregate(17, (hash, n) => hash * 31 + n);
+            }
+        }
     }
 
 

@@ -7,10 +7,7 @@ using Rhino.Geometry.Intersect;
 using MyToolkit;
 using Newtonsoft.Json.Linq;
 using ViewModel;
-using ClipperLib;
-using netDxf;
 using static AutoPlanning.BuildingProfile;
-using MultistoryCalculation;
 
 namespace AutoPlanning
 {

@@ -2,12 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
-using AutoPlanning.CrashReport;
-using AutoPlanning.Visualization;
 using MyToolkit;
-using MyToolkit.Algorithm;
-using MyToolkit.Command;
-using MyToolkit.Utility;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Rhino.Geometry;
@@ -16,8 +11,6 @@ using AutoPlanning.JConverter;
 using AutoPlanning.Manager;
 using MySql.Data.MySqlClient;
 using ViewModel;
-using BuildingPrototype = AutoPlanning.Bound.BuildingPrototype;
-using ViewModel.Generation;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -48,7 +41,7 @@ namespace AutoPlanning.Database
 
                 Dictionary<string, object> searchParameters = new Dictionary<string, object>
                 {
-                    { "user_id", UserInfo.LoginInfo.Instance.UserId },
+                    { "user_id", ViewModel.UserInfo.LoginInfo.Instance.UserId },
                     { "active", true }
                 };
 
@@ -88,7 +81,7 @@ namespace AutoPlanning.Database
 
                 Dictionary<string, object> searchParameters = new Dictionary<string, object>
                 {
-                    { "user_id", UserInfo.LoginInfo.Instance.UserId },
+                    { "user_id", ViewModel.UserInfo.LoginInfo.Instance.UserId },
                     { "active", true }
                 };
 
@@ -177,7 +170,7 @@ namespace AutoPlanning.Database
 
             Dictionary<string, object> searchParameters = new Dictionary<string, object>
             {
-                { "user_id", UserInfo.LoginInfo.Instance.UserId },
+                { "user_id", ViewModel.UserInfo.LoginInfo.Instance.UserId },
                 { "project_id", CurrentProjectInfo.Instance.ProjectId }
             };
 
@@ -431,7 +424,7 @@ namespace AutoPlanning.Database
         {
             Dictionary<string, object> searchParameters = new Dictionary<string, object>
             {
-                { "user_id", UserInfo.LoginInfo.Instance.UserId },
+                { "user_id", ViewModel.UserInfo.LoginInfo.Instance.UserId },
                 { "project_id", CurrentProjectInfo.Instance.ProjectId },
                 { "commit_id", commitId},
                 { "is_original", true}
@@ -629,7 +622,7 @@ namespace AutoPlanning.Database
             };
             var genBuildingArray = SQLSelectRowsByColumns("generation_buildings_table", searchParameters, connection);
 
-            var generationBuildings = new List<AutoPlanning.Bound.Building>();
+            var generationBuildings = new List<AutoPlanning.Building>();
             foreach (var building in genBuildingArray)
             {
                 var newBuilding = ParseBuilding(building, connection);
@@ -648,9 +641,9 @@ namespace AutoPlanning.Database
                    };
         }
 
-        private AutoPlanning.Bound.Building ParseBuilding(Dictionary<string, object> buildingData, MySqlConnection connection)
+        private AutoPlanning.Building ParseBuilding(Dictionary<string, object> buildingData, MySqlConnection connection)
         {
-            AutoPlanning.Bound.Building result = null;
+            AutoPlanning.Building result = null;
             
             string buildingId = buildingData["building_id"] as string;
             string templateId = buildingData["template_id"] as string;
@@ -661,7 +654,7 @@ namespace AutoPlanning.Database
 
             if (template != null)
             {
-                result = new AutoPlanning.Bound.Building(template, buildingId, position);
+                result = new AutoPlanning.Building(template, buildingId, position);
             }
 
             return result;

@@ -7,7 +7,6 @@ using Rhino.Geometry;
 using Rhino.DocObjects;
 using System.Drawing;
 using MyToolkit;
-using MyToolkit.Model;
 using Color = System.Drawing.Color;
 using Point = Rhino.Geometry.Point;
 using Building = AutoPlanning.Building;

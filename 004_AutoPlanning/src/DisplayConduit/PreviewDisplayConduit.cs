@@ -7,7 +7,6 @@ using Rhino.DocObjects;
 using System.Drawing;
 using System.Windows;
 using MyToolkit;
-using MyToolkit.Model;
 using Color = System.Drawing.Color;
 
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Rhino.Commands;
 using Rhino.Geometry;
@@ -5,14 +6,16 @@ using Rhino.Input;
 using Rhino.Input.Custom;
 using Rhino.UI;
 
-namespace AutoPlanning
+namespace AutoPlanning.Bound
 {
     /// <summary>
-    /// Airshaft outline kept as edge vectors relative to its own base plane, so it can be moved,
-    /// re-planed or mirrored and redrawn without losing its shape.
+    /// A bound's outline (an airshaft, a half- or zero-area zone, a sunlight or main facade zone)
+    /// kept as edge vectors relative to its own base plane, so it can be moved, re-planed or
+    /// mirrored and redrawn without losing its shape.
     /// </summary>
-    public class Airshaft
+    public class FunctionBound
     {
+        public string ID { get; private set; }
         Polyline tempProfile;
         public Plane BasePlane { get; private set; }
         public Polyline Profile { get; private set; }
@@ -20,19 +23,22 @@ namespace AutoPlanning
 
 
         /// <summary>
-        /// Contour of the airshaft
+        /// Contour of the bound
         /// </summary>
         /// <param name="polyline"></param>
         /// <param name="buildingBaseOffsetVector">
-        /// offset vector between BaseBuildingPlane and airshaft</param>
+        /// offset vector between BaseBuildingPlane and bound</param>
         /// <param name="baseOffsetVector">
         /// offset vector between BasePlane and profile</param>
-        public Airshaft(
+        /// <param name="id">the stored id; a new one when null</param>
+        public FunctionBound(
             Polyline polyline,
             Vector3d buildingBaseOffsetVector,
-            Vector3d? baseOffsetVector = null
+            Vector3d? baseOffsetVector = null,
+            string id = null
             )
         {
+            ID = id ?? Guid.NewGuid().ToString();
             // The input polyline is copied, so later changes to the caller's polyline do not reach
             // this shaft.
             tempProfile = new Polyline(polyline);
@@ -56,11 +62,12 @@ namespace AutoPlanning
 
 
         /// <summary>
-        /// Contour of the airshaft
+        /// Contour of the bound
         /// </summary>
         /// <param name="airshaft"></param>
-        public Airshaft(Airshaft airshaft)
+        public FunctionBound(FunctionBound airshaft)
         {
+            ID = airshaft.ID;
             // Copies the source's original polyline, not its current ProfileVectors, so a mirror
             // already applied to the source is not carried into the copy.
             tempProfile = new Polyline(airshaft.tempProfile);

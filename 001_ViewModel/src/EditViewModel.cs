@@ -93,6 +93,7 @@ namespace ViewModel
             {
                 AddImportedBuildingPrototypeExcute = new RelayCommand(() => RhinoService.AddImportedBuildingPrototype(buildingTypeTag));
                 AddImportedBuildingPrototypeExcute.Execute(buildingTypeTag);
+                RefreshSelectedBuildingPrototypesPanel(selectedBuildingTypeTag);
             }
             else
             {

@@ -155,6 +155,33 @@ namespace Rhino.Input.Custom
         public Transform PickTransform { get; private set; } = Transform.Identity;
         public void SetPickTransform(Transform transform) { PickTransform = transform; }
         public void UpdateClippingPlanes() { }
+
+        public enum MeshHitFlag { Invalid = -1, Vertex = 0, Edge = 1, Face = 2 }
+        public enum MeshPickStyle { WireframePicking = 0, ShadedModePicking = 1, VertexOnlyPicking = 2 }
+
+        /// <summary>
+        /// Whether the vertical line through the picked screen point meets a triangle of the mesh:
+        /// distance 0 and the highest hit when it does, distance -1 when it does not.
+        /// </summary>
+        public bool PickFrustumTest(Mesh mesh, MeshPickStyle pickStyle, out Point3d hitPoint, out double depth, out double distance, out MeshHitFlag hitFlag, out int hitIndex)
+        {
+            PickTransform.TryGetInverse(out Transform back);
+            Point3d top = back * Point3d.Origin;
+            var ray = new Ray3d(top, -Vector3d.ZAxis);
+            hitPoint = Point3d.Unset; depth = -1; distance = -1; hitFlag = MeshHitFlag.Invalid; hitIndex = -1;
+            int i = 0;
+            foreach (var tri in mesh.TriangleOutlines())
+            {
+                var face = Brep.CreateFromCornerPoints(tri[0], tri[1], tri[2], 0);
+                var hits = Rhino.Geometry.Intersect.Intersection.RayShoot(ray, new[] { face }, 1);
+                if (hits.Length > 0 && (hitIndex < 0 || hits[0].Z > hitPoint.Z))
+                {
+                    hitPoint = hits[0]; depth = top.Z - hits[0].Z; distance = 0; hitFlag = MeshHitFlag.Face; hitIndex = i;
+                }
+                i++;
+            }
+            return hitIndex >= 0;
+        }
     }
 
     public enum PickStyle { None = 0, PointPick = 1, WindowPick = 2, CrossingPick = 3 }

@@ -82,11 +82,10 @@ namespace AutoPlanning.Manager
                 {
                     object stringValue = null; // 使用 object 以便赋值
 
-                    // There is no bool branch here, so IsContinuous is never set from the database
-                    // and keeps its default of false.
                     if (prop.PropertyType == typeof(int)) { if (int.TryParse(dictionary[param], out int intValue)) stringValue = intValue; }
                     else if (prop.PropertyType == typeof(double)) { if (double.TryParse(dictionary[param], out double doubleValue)) stringValue = doubleValue; }
                     else if (prop.PropertyType == typeof(string)) { stringValue = dictionary[param]; }
+                    else if (prop.PropertyType == typeof(bool)) { if (int.TryParse(dictionary[param], out int value)) { if (value == 0) stringValue = false; if (value == 1) stringValue = true; } }
 
                     if (stringValue != null) prop.SetValue(this, stringValue); // 设置该字段具体数值
                 }

@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using AutoPlanning.Database;
+using AutoPlanning.Manager;
+using Xunit;
+using static AutoPlanning.Database.DatabaseParam;
+
+namespace AutoPlanning.Tests
+{
+    [Collection("Database")]
+    public class CodeTests
+    {
+        [Fact]
+        public void ManagersLoadTheCitysCodes()
+        {
+            DatabaseFixture.SetLocation("浙江省", "杭州");
+            ClearanceSettingManager clearance = ClearanceSettingManager.Instance;
+            Assert.Equal(3, clearance.MultistorySetbackDistance);
+            Assert.Equal(13, clearance.DistanceBetweenHighriseBuildings);
+            Assert.Equal((8, 5), clearance.MidHeightWidthLimit);
+
+            SunlightManager sun = SunlightManager.Instance;
+            Assert.Equal("大寒日", sun.ReferenceDay);
+            Assert.Equal(2, sun.StandardHours);
+            Assert.False(sun.IsContinuous);
+            Assert.Equal(0.9, sun.ReferencedPositionHeight);
+            Assert.Equal(16, sun.SunLightList.Count);
+
+            // Shanghai asks for one continuous hour on the winter solstice, 9 to 15 o'clock.
+            DatabaseFixture.SetLocation("上海市", "上海");
+            sun.UpdateData();
+            Assert.True(sun.IsContinuous);
+            Assert.Equal(1, sun.StandardHours);
+            Assert.Equal(12, sun.SunLightList.Count);
+        }
+
+        [Fact]
+        public void CityWithoutRowsFallsBackToTheGeneralAndShanghaiRows()
+        {
+            var parameters = new List<SunlightCodeParameter> { SunlightCodeParameter.reference_day, SunlightCodeParameter.reference_year };
+            var codes = new CodeQueryService().SunlightAccessmentCodeQuery("没有这座城", parameters);
+            Assert.Equal("冬至日", codes[SunlightCodeParameter.reference_day]);
+            Assert.Equal("2024", codes[SunlightCodeParameter.reference_year]);
+
+            var fire = new CodeQueryService().FireProtectionCodeQuery("没有这座城", new List<FireProtectionParameter> { FireProtectionParameter.distance_between_multistory_buildings });
+            Assert.Equal("6", fire[FireProtectionParameter.distance_between_multistory_buildings]);
+        }
+    }
+}

@@ -55,11 +55,11 @@ namespace AutoPlanning
             }
             else
             {
-                foreach (var value in values)
+                foreach (var (value, index) in values.Select((v, i) => (v, i)))
                 {
-                    // Removes every value equal to the chosen one, so duplicates in the input are
-                    // dropped from the remaining choices.
-                    var remainingValues = values.Where(v => !v.Equals(value));
+                    // Removes only the chosen position, so equal values each stay a choice and
+                    // equal permutations repeat (callers drop the repeats).
+                    var remainingValues = values.Where((v, i) => i != index);
                     foreach (var permutation in PermutationsNoneUnique(remainingValues, r - 1))
                     {
                         yield return new T[] { value }.Concat(permutation);

@@ -18,15 +18,14 @@ namespace Rhino.Display
         /// <summary>The conduits that are switched on, as the host would call them when it draws.</summary>
         public static IReadOnlyList<DisplayConduit> EnabledConduits => enabled;
 
-        public bool Enabled
+        public bool Enabled { get => on; set => on = Switch(enabled, this, value); }
+
+        /// <summary>Keeps the list of what is switched on: the item is in it while it is on.</summary>
+        internal static bool Switch<T>(List<T> list, T item, bool on)
         {
-            get => on;
-            set
-            {
-                on = value;
-                if (value && !enabled.Contains(this)) enabled.Add(this);
-                if (!value) enabled.Remove(this);
-            }
+            if (on && !list.Contains(item)) list.Add(item);
+            if (!on) list.Remove(item);
+            return on;
         }
 
         protected virtual void CalculateBoundingBox(CalculateBoundingBoxEventArgs e) { }

@@ -208,16 +208,7 @@ namespace Rhino.UI
         private static readonly List<MouseCallback> enabled = new List<MouseCallback>();
         private bool on;
 
-        public bool Enabled
-        {
-            get => on;
-            set
-            {
-                on = value;
-                if (value && !enabled.Contains(this)) enabled.Add(this);
-                if (!value) enabled.Remove(this);
-            }
-        }
+        public bool Enabled { get => on; set => on = DisplayConduit.Switch(enabled, this, value); }
 
         protected virtual void OnMouseDown(MouseCallbackEventArgs e) { }
         protected virtual void OnMouseMove(MouseCallbackEventArgs e) { }

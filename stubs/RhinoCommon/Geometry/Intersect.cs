@@ -82,13 +82,7 @@ namespace Rhino.Geometry.Intersect
 
         private static bool ClosestSegmentParameters(Line a, Line b, out double ta, out double tb)
         {
-            Vector3d u = a.Direction, v = b.Direction, w = a.From - b.From;
-            double uu = u * u, uv = u * v, vv = v * v, uw = u * w, vw = v * w;
-            double d = uu * vv - uv * uv;
-            ta = tb = 0;
-            if (Math.Abs(d) < 1e-18) return false;
-            ta = (uv * vw - vv * uw) / d;
-            tb = (uu * vw - uv * uw) / d;
+            if (!LineLine(a, b, out ta, out tb)) return false;
             double eps = 1e-9;
             if (ta < -eps || ta > 1 + eps || tb < -eps || tb > 1 + eps) return false;
             ta = Math.Max(0, Math.Min(1, ta)); tb = Math.Max(0, Math.Min(1, tb));

@@ -106,5 +106,18 @@ namespace AutoPlanning.Tests
             Assert.True(shortAxis.Y > 0 && Math.Abs(shortAxis * longAxis) < 0.2);
             Assert.Equal(new List<int> { 0, 0, 0 }, Solver.PickAngleRange(9));
         }
+        [Fact]
+        public void OutlinesAreWrittenAsClosedPolylinesOfADxfFile()
+        {
+            var baker = new DxfBaker(polylines: new List<Polyline> { Rectangle(0, 0, 30, 12) }) { Document = new netDxf.DxfDocument() };
+            typeof(DxfBaker).GetMethod("WritePolyline", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(baker, new object[] { baker.Document, baker.Polylines });
+            string file = System.IO.Path.GetTempFileName();
+            baker.Document.Save(file);
+            string[] lines = System.IO.File.ReadAllLines(file).Select(l => l.Trim()).ToArray();
+            Assert.Equal(new[] { "0", "POLYLINE" }, lines.SkipWhile(l => l != "ENTITIES").Skip(1).Take(2));
+            Assert.Equal(5, lines.Count(l => l == "VERTEX"));
+            Assert.Equal("EOF", lines.Last());
+            Assert.Contains("30", lines);
+        }
     }
 }

@@ -6,7 +6,7 @@ using Rhino.DocObjects;
 
 namespace Rhino.Geometry
 {
-    public enum TextJustification { None = 0, Left = 1, Center = 2, Right = 4, Bottom = 65536, Middle = 131072, Top = 262144, BottomLeft = 65537, BottomCenter = 65538, MiddleCenter = 131074 }
+    public enum TextJustification { None = 0, Left = 1, Center = 2, Right = 4 }
 
     public class Point : GeometryBase
     {
@@ -39,17 +39,10 @@ namespace Rhino.Geometry
     public class TextEntity : AnnotationBase
     {
         public TextJustification Justification { get; set; }
-
-        public static TextEntity Create(string text, Plane plane, DimensionStyle style, bool wrapped, double rectWidth, double rotationRadians)
-        {
-            return new TextEntity { PlainText = text, Plane = plane };
-        }
     }
 
     public class LinearDimension : AnnotationBase
     {
-        public LinearDimension() { }
-
         /// <summary>A dimension on the plane between two points, its line through the third (plane coordinates).</summary>
         public LinearDimension(Plane dimensionPlane, Point2d extensionLine1End, Point2d extensionLine2End, Point2d pointOnDimensionLine)
         {
@@ -63,15 +56,6 @@ namespace Rhino.Geometry
         public Point2d ExtensionLine2End { get; set; }
         public Point2d DimensionLinePoint { get; set; }
 
-        public double NumericValue
-        {
-            get
-            {
-                Point3d a = Plane.PointAt(ExtensionLine1End.X, ExtensionLine1End.Y), b = Plane.PointAt(ExtensionLine2End.X, ExtensionLine2End.Y);
-                return a.DistanceTo(b);
-            }
-        }
-
         public override BoundingBox GetBoundingBox(bool accurate)
         {
             var p = Plane;
@@ -84,7 +68,6 @@ namespace Rhino.Geometry
         public TextDot(string text, Point3d location) { Text = text; Point = location; }
         public string Text { get; set; }
         public Point3d Point { get; set; }
-        public int FontHeight { get; set; } = 14;
         public override BoundingBox GetBoundingBox(bool accurate) { return new BoundingBox(Point, Point); }
         public override bool Transform(Transform xform) { Point = xform * Point; return true; }
     }
@@ -94,8 +77,6 @@ namespace Rhino.Display
 {
     public class Text3d
     {
-        public Text3d(string text) : this(text, Rhino.Geometry.Plane.WorldXY, 1) { }
-
         public Text3d(string text, Rhino.Geometry.Plane plane, double height)
         {
             Text = text;
@@ -106,19 +87,8 @@ namespace Rhino.Display
         public string Text { get; set; }
         public Rhino.Geometry.Plane TextPlane { get; set; }
         public double Height { get; set; }
-        public bool Bold { get; set; }
-        public Rhino.Geometry.TextHorizontalAlignment HorizontalAlignment { get; set; }
-        public Rhino.Geometry.TextVerticalAlignment VerticalAlignment { get; set; }
 
         /// <summary>The text's box on its plane: each character as wide as it is high.</summary>
         public Rhino.Geometry.BoundingBox BoundingBox => new Rhino.Geometry.BoundingBox(new[] { TextPlane.Origin, TextPlane.PointAt(Text.Length * Height, Height) });
-
-        public void Dispose() { }
     }
-}
-
-namespace Rhino.Geometry
-{
-    public enum TextHorizontalAlignment { Left = 0, Center = 1, Right = 2, Auto = 3 }
-    public enum TextVerticalAlignment { Top = 0, MiddleOfTop = 1, BottomOfTop = 2, Middle = 3, MiddleOfBottom = 4, Bottom = 5, BottomOfBoundingBox = 6 }
 }

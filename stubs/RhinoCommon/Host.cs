@@ -1,7 +1,7 @@
 // Stand-in for Rhino, the CAD host, written from the calls this project makes: commands and
 // plug-ins that a host example can create and run, object picking (GetObject takes the objects
 // already selected in the document, as preselection does, and cancels when none are), mouse
-// callbacks, the gumball, file dialogs and 3dm files kept in memory.
+// callbacks, the gumball, the file dialog and 3dm models (not parsed).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,9 +28,6 @@ namespace Rhino.Commands
     public abstract class Command
     {
         public abstract string EnglishName { get; }
-        public virtual string LocalName => EnglishName;
-        public Guid Id => GetType().GUID;
-        public PlugIns.PlugIn PlugIn { get; internal set; }
 
         protected abstract Result RunCommand(RhinoDoc doc, RunMode mode);
 
@@ -41,14 +38,10 @@ namespace Rhino.Commands
 
 namespace Rhino.PlugIns
 {
-    public enum PlugInLoadTime { Disabled = 0, AtStartup = 1, WhenNeeded = 2 }
     public enum LoadReturnCode { Success = 1, ErrorShowDialog = 0, ErrorNoDialog = -1 }
 
     public abstract class PlugIn
     {
-        public virtual PlugInLoadTime LoadTime => PlugInLoadTime.WhenNeeded;
-        public string Name => GetType().Assembly.GetName().Name;
-        public Guid Id => GetType().GUID;
         protected virtual LoadReturnCode OnLoad(ref string errorMessage) { return LoadReturnCode.Success; }
 
         /// <summary>How the host loads the plug-in: OnLoad, then its commands are there to run.</summary>
@@ -70,36 +63,28 @@ namespace Rhino.Input.Custom
     public abstract class GetBaseClass : IDisposable
     {
         public string CommandPrompt { get; private set; }
-        public CommandLineOption[] Options => new CommandLineOption[0];
         public void SetCommandPrompt(string prompt) { CommandPrompt = prompt; }
         public GetResult Result() { return LastResult; }
-        public Commands.Result CommandResult() { return LastResult == GetResult.Cancel ? Commands.Result.Cancel : Commands.Result.Success; }
-        public void AcceptNothing(bool enable) { }
         protected GetResult LastResult = GetResult.NoResult;
         public void Dispose() { }
     }
 
-    public class CommandLineOption { }
+    /// <summary>The point pick; the code only hands one on, so it holds nothing here.</summary>
+    public class GetPoint : GetBaseClass { }
 
     /// <summary>Takes the objects already selected in the document, as preselection does; none cancels.</summary>
     public class GetObject : GetBaseClass
     {
         private List<RhinoObject> picked = new List<RhinoObject>();
         public ObjectType GeometryFilter { get; set; } = ObjectType.AnyObject;
-        public bool SubObjectSelect { get; set; }
-        public bool GroupSelect { get; set; }
-        public bool DeselectAllBeforePostSelect { get; set; }
         public int ObjectCount => picked.Count;
 
         public void EnablePreSelect(bool enable, bool ignoreUnacceptablePreselectedObjects) { }
-        public void EnablePostSelect(bool enable) { }
 
-        public GetResult Get() { return GetMultiple(1, 1); }
 
         public GetResult GetMultiple(int minimumNumber, int maximumNumber)
         {
-            picked = RhinoDoc.ActiveDoc.Objects.GetSelectedObjects(false, false)
-                .Where(o => (GeometryFilter & RhinoObject.TypeOf(o.Geometry)) != 0).ToList();
+            picked = RhinoDoc.ActiveDoc.Objects.Where(o => o.Selected && (GeometryFilter & o.Geometry.ObjectType) != 0).ToList();
             if (maximumNumber > 0) picked = picked.Take(maximumNumber).ToList();
             LastResult = picked.Count == 0 || picked.Count < minimumNumber ? GetResult.Cancel : GetResult.Object;
             return LastResult;
@@ -109,40 +94,6 @@ namespace Rhino.Input.Custom
         public ObjRef[] Objects() { return picked.Select(o => new ObjRef(o)).ToArray(); }
     }
 
-    /// <summary>Takes the point that the host, or a caller standing in for the user, put in Next.</summary>
-    public class GetPoint : GetBaseClass
-    {
-        public static readonly Queue<Point3d> Next = new Queue<Point3d>();
-        private Point3d point = Point3d.Unset;
-        public void SetBasePoint(Point3d basePoint, bool showDistanceInStatusBar) { }
-        public void DrawLineFromPoint(Point3d startPoint, bool showDistanceInStatusBar) { }
-
-        public GetResult Get()
-        {
-            LastResult = Next.Count == 0 ? GetResult.Cancel : GetResult.Point;
-            if (Next.Count > 0) point = Next.Dequeue();
-            return LastResult;
-        }
-
-        public Point3d Point() { return point; }
-    }
-
-    /// <summary>Takes the text that the host, or a caller standing in for the user, put in Next.</summary>
-    public class GetString : GetBaseClass
-    {
-        public static readonly Queue<string> Next = new Queue<string>();
-        private string text = string.Empty;
-        public void SetDefaultString(string defaultValue) { text = defaultValue; }
-
-        public GetResult Get()
-        {
-            LastResult = Next.Count == 0 ? GetResult.Cancel : GetResult.String;
-            if (Next.Count > 0) text = Next.Dequeue();
-            return LastResult;
-        }
-
-        public string StringResult() { return text; }
-    }
 }
 
 namespace Rhino.Input.Custom
@@ -198,61 +149,27 @@ namespace Rhino.UI
         public System.Drawing.Point ViewportPoint { get; }
         public MouseButton MouseButton { get; }
         public bool Cancel { get; set; }
-        public bool ShiftKeyDown { get; set; }
-        public bool CtrlKeyDown { get; set; }
     }
 
-    /// <summary>Mouse events of the views; the host, or a caller standing in for it, raises them.</summary>
+    /// <summary>Mouse events of the views, which the host raises.</summary>
     public class MouseCallback
     {
-        private static readonly List<MouseCallback> enabled = new List<MouseCallback>();
-        private bool on;
-
-        public bool Enabled { get => on; set => on = DisplayConduit.Switch(enabled, this, value); }
+        public bool Enabled { get; set; }
 
         protected virtual void OnMouseDown(MouseCallbackEventArgs e) { }
         protected virtual void OnMouseMove(MouseCallbackEventArgs e) { }
         protected virtual void OnMouseUp(MouseCallbackEventArgs e) { }
-        protected virtual void OnMouseDoubleClick(MouseCallbackEventArgs e) { }
-
-        /// <summary>Hands a mouse-down to every enabled callback until one cancels it.</summary>
-        public static void RaiseMouseDown(MouseCallbackEventArgs e) { foreach (var c in enabled.ToList()) { if (e.Cancel) break; c.OnMouseDown(e); } }
-        public static void RaiseMouseMove(MouseCallbackEventArgs e) { foreach (var c in enabled.ToList()) { if (e.Cancel) break; c.OnMouseMove(e); } }
-        public static void RaiseMouseUp(MouseCallbackEventArgs e) { foreach (var c in enabled.ToList()) { if (e.Cancel) break; c.OnMouseUp(e); } }
     }
 
-    /// <summary>The host's file dialog: it answers with the file a caller standing in for the user put in Next.</summary>
+    /// <summary>The host's file dialog; this host shows none, so the pick is cancelled.</summary>
     public class OpenFileDialog
     {
-        public static readonly Queue<string> Next = new Queue<string>();
         public string Filter { get; set; }
         public string Title { get; set; }
         public bool MultiSelect { get; set; }
         public string FileName { get; set; }
-        public string[] FileNames => FileName == null ? new string[0] : new[] { FileName };
 
-        public bool ShowOpenDialog()
-        {
-            if (Next.Count == 0) return false;
-            FileName = Next.Dequeue();
-            return true;
-        }
-    }
-
-    public class SaveFileDialog
-    {
-        public static readonly Queue<string> Next = new Queue<string>();
-        public string Filter { get; set; }
-        public string Title { get; set; }
-        public string FileName { get; set; }
-        public string DefaultExt { get; set; }
-
-        public bool ShowSaveDialog()
-        {
-            if (Next.Count == 0) return false;
-            FileName = Next.Dequeue();
-            return true;
-        }
+        public bool ShowOpenDialog() { return false; }
     }
 }
 
@@ -270,13 +187,10 @@ namespace Rhino.UI.Gumball
     {
         public GumballFrame Frame { get; set; } = new GumballFrame { Plane = Plane.WorldXY, ScaleGripDistance = new Vector3d(1, 1, 1) };
         public bool SetFromPlane(Plane plane) { Frame = new GumballFrame { Plane = plane, ScaleGripDistance = Frame.ScaleGripDistance }; return true; }
-        public bool SetFromBoundingBox(BoundingBox boundingBox) { return SetFromPlane(new Plane(boundingBox.Center, Vector3d.ZAxis)); }
-        public void Dispose() { }
     }
 
     public class GumballAppearanceSettings
     {
-        public bool RelocateEnabled { get; set; } = true;
         public bool MenuEnabled { get; set; } = true;
         public bool TranslateXEnabled { get; set; } = true;
         public bool TranslateYEnabled { get; set; } = true;
@@ -303,7 +217,6 @@ namespace Rhino.UI.Gumball
     public class GumballPickResult
     {
         public GumballMode Mode { get; internal set; } = GumballMode.None;
-        public void SetToDefault() { Mode = GumballMode.None; }
     }
 
     /// <summary>The handle's display and drag: a pick on its plane's origin starts a free move.</summary>
@@ -352,100 +265,39 @@ namespace Rhino.ApplicationSettings
     public static class ModelAidSettings
     {
         public static bool GridSnap { get; set; }
-        public static bool Ortho { get; set; }
-        public static bool Planar { get; set; }
     }
 }
 
 namespace Rhino.Runtime.InProcess
 {
     /// <summary>The host in the same process; this stand-in has nothing to start.</summary>
-    public class RhinoCore : IDisposable
-    {
-        public void Dispose() { }
-    }
+    public class RhinoCore { }
 }
 
 namespace Rhino.FileIO
 {
     public class File3dmObject
     {
-        internal File3dmObject(GeometryBase geometry, ObjectAttributes attributes) { Geometry = geometry; Attributes = attributes; }
         public GeometryBase Geometry { get; }
         public ObjectAttributes Attributes { get; }
-        public Guid Id { get; } = Guid.NewGuid();
+        public Guid Id { get; }
     }
 
-    public class File3dmObjectTable : IEnumerable<File3dmObject>
+    public class File3dmObjectTable
     {
-        private readonly File3dm file;
-        internal readonly List<File3dmObject> Items = new List<File3dmObject>();
-        internal File3dmObjectTable(File3dm file) { this.file = file; }
-        public int Count => Items.Count;
-
-        public Guid Add(GeometryBase geometry, ObjectAttributes attributes)
-        {
-            var o = new File3dmObject(geometry.Duplicate(), attributes?.Duplicate() ?? new ObjectAttributes());
-            Items.Add(o);
-            return o.Id;
-        }
-
-        public Guid AddCurve(Curve curve, ObjectAttributes attributes) { return Add(curve, attributes); }
-        public Guid AddBrep(Brep brep, ObjectAttributes attributes) { return Add(brep, attributes); }
-        public File3dmObject FindId(Guid id) { return Items.FirstOrDefault(o => o.Id == id); }
-        public File3dmObject[] FindByLayer(Layer layer) { return layer == null ? new File3dmObject[0] : Items.Where(o => o.Attributes.LayerIndex == layer.Index).ToArray(); }
-        public File3dmObject[] FindByLayer(string layerName) { return FindByLayer(file.AllLayers.FirstOrDefault(l => l.Name == layerName)); }
-        public IEnumerator<File3dmObject> GetEnumerator() { return Items.GetEnumerator(); }
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
-    }
-
-    public class File3dmLayerTable : IEnumerable<Layer>
-    {
-        internal readonly List<Layer> Items = new List<Layer>();
-        public int Count => Items.Count;
-
-        public int Add(Layer layer)
-        {
-            layer.Index = Items.Count;
-            Items.Add(layer);
-            return layer.Index;
-        }
-
-        public Layer FindName(string name, Guid parentId) { return Items.FirstOrDefault(l => l.Name == name && l.ParentLayerId == parentId); }
-        public IEnumerator<Layer> GetEnumerator() { return Items.GetEnumerator(); }
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
+        public File3dmObject FindId(Guid id) { return null; }
+        public File3dmObject[] FindByLayer(Layer layer) { return new File3dmObject[0]; }
     }
 
     /// <summary>
-    /// A 3dm model kept in memory. Files are read back only from the ones this stand-in wrote
-    /// (Write keeps them by path while the process runs): the 3dm format itself is not parsed.
+    /// A 3dm model. The 3dm format is not parsed by this stand-in: Read finds no model, and a
+    /// model has no layers or objects.
     /// </summary>
-    public class File3dm : IDisposable
+    public class File3dm
     {
-        private static readonly Dictionary<string, File3dm> written = new Dictionary<string, File3dm>();
+        public File3dmObjectTable Objects { get; } = new File3dmObjectTable();
+        public List<Layer> AllLayers { get; } = new List<Layer>();
 
-        public File3dm()
-        {
-            Objects = new File3dmObjectTable(this);
-            AllLayers = new File3dmLayerTable();
-        }
-
-        public File3dmObjectTable Objects { get; }
-        public File3dmLayerTable AllLayers { get; }
-        public File3dmLayerTable Layers => AllLayers;
-
-        public static File3dm Read(string path)
-        {
-            return path != null && written.TryGetValue(System.IO.Path.GetFullPath(path), out File3dm f) ? f : null;
-        }
-
-        public bool Write(string path, int version)
-        {
-            written[System.IO.Path.GetFullPath(path)] = this;
-            System.IO.File.WriteAllText(path, "3dm stand-in: " + Objects.Count + " objects, " + AllLayers.Count + " layers");
-            return true;
-        }
-
-        public void Dispose() { }
+        public static File3dm Read(string path) { return null; }
     }
 }

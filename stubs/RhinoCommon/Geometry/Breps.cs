@@ -11,7 +11,6 @@ namespace Rhino.Geometry
 {
     public enum BrepSolidOrientation { None = 0, Outward = 1, Inward = -1, Unknown = 2 }
     public enum LoftType { Normal = 0, Loose = 1, Tight = 2, Straight = 3 }
-    public enum IsoStatus { None, X, Y, West, South, East, North }
 
     public class Surface : GeometryBase
     {
@@ -24,9 +23,7 @@ namespace Rhino.Geometry
         public virtual Interval Domain(int direction) { return new Interval(0, 1); }
         public virtual Point3d PointAt(double u, double v) { return Point3d.Unset; }
         public virtual Brep ToBrep() { return null; }
-        public virtual bool IsPlanar() { return true; }
         public virtual bool TryGetPlane(out Plane plane) { plane = Plane.WorldXY; return false; }
-        public virtual Vector3d NormalAt(double u, double v) { TryGetPlane(out Plane p); return p.ZAxis; }
     }
 
     public class Extrusion : Surface
@@ -47,8 +44,6 @@ namespace Rhino.Geometry
             }
             return brep;
         }
-
-        public Brep ToBrep(bool splitKinkyFaces) { return ToBrep(); }
 
         public override BoundingBox GetBoundingBox(bool accurate)
         {
@@ -99,21 +94,11 @@ namespace Rhino.Geometry
         internal BrepFace(IEnumerable<Point3d> outline, Brep owner) { Outline = outline.ToList(); Owner = owner; }
 
         public BrepLoop OuterLoop => new BrepLoop(this);
-        public Brep Brep => Owner;
-        public int FaceIndex => Owner.Faces.IndexOf(this);
         public bool OrientationIsReversed { get; internal set; }
 
         public override bool TryGetPlane(out Plane plane) { return new PolylineCurve(Outline).TryGetPlane(out plane); }
         public override BoundingBox GetBoundingBox(bool accurate) { return new BoundingBox(Outline); }
         public override Interval Domain(int direction) { return new Interval(0, 1); }
-
-        public override Point3d PointAt(double u, double v)
-        {
-            var bbox = GetBoundingBox(true);
-            TryGetPlane(out Plane plane);
-            var local = new Box(plane, Outline);
-            return plane.PointAt(local.X.ParameterAt(u), local.Y.ParameterAt(v));
-        }
 
         public Brep DuplicateFace(bool duplicateMeshes) { var b = new Brep(); b.AddFace(Outline); return b; }
         public override Brep ToBrep() { return DuplicateFace(false); }
@@ -130,7 +115,6 @@ namespace Rhino.Geometry
     public class BrepEdge : Curve
     {
         internal BrepEdge(Point3d from, Point3d to) : base(new[] { from, to }) { }
-        public int[] AdjacentFaces() { return new int[0]; }
     }
 
     public class Brep : GeometryBase
@@ -233,8 +217,6 @@ namespace Rhino.Geometry
             return b.faceList.Count == 0 ? new Brep[0] : new[] { b };
         }
 
-        public static Brep[] CreateBooleanUnion(IEnumerable<Brep> breps, double tolerance) { return breps.ToArray(); }
-
         /// <summary>Closes each naked planar loop with a face.</summary>
         public Brep CapPlanarHoles(double tolerance)
         {
@@ -272,17 +254,7 @@ namespace Rhino.Geometry
 
         public override BoundingBox GetBoundingBox(bool accurate) { return new BoundingBox(faceList.SelectMany(f => f.Outline)); }
 
-        public Curve[] DuplicateEdgeCurves() { return EdgeSegments(false).ToArray(); }
-        public Curve[] DuplicateNakedEdgeCurves(bool nakedOuter, bool nakedInner) { return EdgeSegments(true).ToArray(); }
 
-        public bool IsPointInside(Point3d point, double tolerance, bool strictlyIn)
-        {
-            if (!IsSolid) return false;
-            var ray = new Ray3d(point, new Vector3d(0.5773, 0.5774, 0.5775));
-            return Intersect.Intersection.RayFaceHits(ray, this).Count % 2 == 1;
-        }
-
-        public double GetArea() { return AreaMassProperties.Compute(this)?.Area ?? 0; }
     }
 
     public struct MeshFace
@@ -293,24 +265,17 @@ namespace Rhino.Geometry
         public int B { get; set; }
         public int C { get; set; }
         public int D { get; set; }
-        public bool IsTriangle => C == D;
         public bool IsQuad => C != D;
     }
 
     public class MeshingParameters
     {
         public static MeshingParameters Default => new MeshingParameters();
-        public static MeshingParameters FastRenderMesh => new MeshingParameters();
-        public static MeshingParameters QualityRenderMesh => new MeshingParameters();
     }
 
     public class QuadRemeshParameters
     {
-        public double TargetEdgeLength { get; set; }
         public int TargetQuadCount { get; set; }
-        public bool AdaptiveQuadCount { get; set; }
-        public double AdaptiveSize { get; set; }
-        public int DetectHardEdges { get; set; }
     }
 
     public class Mesh : GeometryBase
@@ -322,7 +287,6 @@ namespace Rhino.Geometry
         public MeshVertexList Vertices => new MeshVertexList(this);
         public MeshFaceList Faces => new MeshFaceList(this);
         public MeshVertexColorList VertexColors => new MeshVertexColorList(this);
-        public MeshVertexNormalList Normals => new MeshVertexNormalList();
         public override bool IsValid => faceList.Count > 0;
 
         /// <summary>Triangles of each face of the brep.</summary>
@@ -386,6 +350,8 @@ namespace Rhino.Geometry
             }
         }
 
+        public void Append(IEnumerable<Mesh> meshes) { foreach (var m in meshes) Append(m); }
+
         public void Append(Mesh other)
         {
             int offset = vertexList.Count;
@@ -394,7 +360,6 @@ namespace Rhino.Geometry
             faceList.AddRange(other.faceList.Select(f => new MeshFace(f.A + offset, f.B + offset, f.C + offset, f.D + offset)));
         }
 
-        public void Append(IEnumerable<Mesh> meshes) { foreach (var m in meshes) Append(m); }
 
         public Mesh DuplicateMesh()
         {
@@ -453,7 +418,6 @@ namespace Rhino.Geometry.Collections
         internal BrepFaceList(List<BrepFace> faces) { this.faces = faces; }
         public int Count => faces.Count;
         public BrepFace this[int index] => faces[index];
-        internal int IndexOf(BrepFace face) { return faces.IndexOf(face); }
         /// <summary>Planar faces have no kinks: nothing to split.</summary>
         public bool SplitKinkyFaces(double kinkTolerance, bool compact) { return true; }
         public IEnumerator<BrepFace> GetEnumerator() { return faces.GetEnumerator(); }
@@ -477,9 +441,6 @@ namespace Rhino.Geometry.Collections
         public int Count => mesh.vertexList.Count;
         public Point3f this[int index] { get => mesh.vertexList[index]; set => mesh.vertexList[index] = value; }
         public int Add(Point3d vertex) { mesh.vertexList.Add(new Point3f((float)vertex.X, (float)vertex.Y, (float)vertex.Z)); return Count - 1; }
-        public int Add(double x, double y, double z) { return Add(new Point3d(x, y, z)); }
-        public void AddVertices(IEnumerable<Point3d> vertices) { foreach (var v in vertices) Add(v); }
-        public Point3d[] ToPoint3dArray() { return mesh.vertexList.Select(v => (Point3d)v).ToArray(); }
         public IEnumerator<Point3f> GetEnumerator() { return mesh.vertexList.GetEnumerator(); }
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -517,13 +478,6 @@ namespace Rhino.Geometry.Collections
         public int Add(int red, int green, int blue) { return Add(Color.FromArgb(red, green, blue)); }
         public void Clear() { mesh.colorList.Clear(); }
 
-        public bool SetColor(int index, Color color)
-        {
-            while (mesh.colorList.Count <= index) mesh.colorList.Add(Color.Black);
-            mesh.colorList[index] = color;
-            return true;
-        }
-
         public bool CreateMonotoneMesh(Color baseColor)
         {
             mesh.colorList.Clear();
@@ -535,8 +489,4 @@ namespace Rhino.Geometry.Collections
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public class MeshVertexNormalList
-    {
-        public bool ComputeNormals() { return true; }
-    }
 }

@@ -18,18 +18,6 @@ namespace Rhino.Collections
 
         public Rhino.Geometry.BoundingBox BoundingBox => new Rhino.Geometry.BoundingBox(this);
 
-        public int ClosestIndex(Rhino.Geometry.Point3d point)
-        {
-            int best = -1;
-            double d = double.MaxValue;
-            for (int i = 0; i < Count; i++)
-            {
-                double di = this[i].DistanceTo(point);
-                if (di < d) { d = di; best = i; }
-            }
-            return best;
-        }
-
         public void Transform(Rhino.Geometry.Transform xform)
         {
             for (int i = 0; i < Count; i++) this[i] = xform * this[i];
@@ -44,9 +32,6 @@ namespace Rhino.Geometry
 {
     public enum CurveOffsetCornerStyle { None = 0, Sharp = 1, Round = 2, Smooth = 3, Chamfer = 4 }
     public enum PointContainment { Unset, Inside, Outside, Coincident }
-    public enum CurveOrientation { Undefined = 0, Clockwise = -1, CounterClockwise = 1 }
-    public enum RegionContainment { Disjoint = 0, MutualIntersection = 1, AInsideB = 2, BInsideA = 3 }
-    public enum CurveKnotStyle { Uniform, Chord, ChordSquareRoot }
 
     public class Polyline : Point3dList
     {
@@ -60,7 +45,6 @@ namespace Rhino.Geometry
         public double Length { get { double l = 0; for (int i = 0; i + 1 < Count; i++) l += this[i].DistanceTo(this[i + 1]); return l; } }
 
         public Line SegmentAt(int index) { return new Line(this[index], this[index + 1]); }
-        public Line[] GetSegments() { return Enumerable.Range(0, SegmentCount).Select(SegmentAt).ToArray(); }
 
         /// <summary>The average of the vertices; a closing point is counted once.</summary>
         public Point3d CenterPoint()
@@ -100,10 +84,6 @@ namespace Rhino.Geometry
         public PolylineCurve ToPolylineCurve() { return new PolylineCurve(this); }
         public new bool Transform(Transform xform) { base.Transform(xform); return true; }
 
-        public static Polyline CreateInscribedPolygon(Circle circle, int sideCount)
-        {
-            return new Polyline(Enumerable.Range(0, sideCount + 1).Select(i => circle.PointAt(2 * Math.PI * (i % sideCount) / sideCount)));
-        }
     }
 
     public class GeometryBase
@@ -115,10 +95,26 @@ namespace Rhino.Geometry
         public bool Translate(Vector3d translationVector) { return Transform(Geometry.Transform.Translation(translationVector)); }
         public bool Translate(double x, double y, double z) { return Translate(new Vector3d(x, y, z)); }
         public bool Rotate(double angleRadians, Vector3d rotationAxis, Point3d rotationCenter) { return Transform(Geometry.Transform.Rotation(angleRadians, rotationAxis, rotationCenter)); }
-        public bool Scale(double scaleFactor) { return Transform(Geometry.Transform.Scale(Point3d.Origin, scaleFactor)); }
         public virtual GeometryBase Duplicate() { return (GeometryBase)MemberwiseClone(); }
         public virtual bool IsValid => true;
-        public ObjectType ObjectType => DocObjects.RhinoObject.TypeOfGeometry(this);
+        public ObjectType ObjectType
+        {
+            get
+            {
+                switch (this)
+                {
+                    case Curve _: return ObjectType.Curve;
+                    case Brep _: return ObjectType.Brep;
+                    case Mesh _: return ObjectType.Mesh;
+                    case Extrusion _: return ObjectType.Extrusion;
+                    case Surface _: return ObjectType.Surface;
+                    case Point _: return ObjectType.Point;
+                    case TextDot _: return ObjectType.TextDot;
+                    case AnnotationBase _: return ObjectType.Annotation;
+                    default: return ObjectType.None;
+                }
+            }
+        }
 
         public BoundingBox GetBoundingBox(Plane plane, out Box worldBox)
         {
@@ -126,7 +122,6 @@ namespace Rhino.Geometry
             worldBox = new Box(plane, new Interval(local.Min.X, local.Max.X), new Interval(local.Min.Y, local.Max.Y), new Interval(local.Min.Z, local.Max.Z));
             return local;
         }
-        public void Dispose() { }
     }
 
     public class Curve : GeometryBase
@@ -145,8 +140,6 @@ namespace Rhino.Geometry
         public Point3d PointAtEnd => points.Count > 0 ? points[points.Count - 1] : Point3d.Unset;
         public override bool IsValid => points.Count >= 2;
         public bool IsClosed => AsPolyline.IsClosed;
-        public int SpanCount => Math.Max(0, points.Count - 1);
-        public int Degree => 1;
 
         public bool IsPlanar() { return IsPlanar(RhinoMath.ZeroTolerance); }
         public bool IsPlanar(double tolerance) { return TryGetPlane(out Plane _, tolerance); }
@@ -172,7 +165,6 @@ namespace Rhino.Geometry
         }
 
         public double GetLength() { return AsPolyline.Length; }
-        public double GetLength(double fractionalTolerance) { return GetLength(); }
         public Point3d PointAt(double t) { return AsPolyline.PointAt(t); }
 
         public Vector3d TangentAt(double t)
@@ -201,12 +193,6 @@ namespace Rhino.Geometry
         }
 
         public bool ClosestPoint(Point3d testPoint, out double t) { t = AsPolyline.ClosestParameter(testPoint); return points.Count > 0; }
-
-        public bool ClosestPoint(Point3d testPoint, out double t, double maximumDistance)
-        {
-            ClosestPoint(testPoint, out t);
-            return maximumDistance <= 0 || PointAt(t).DistanceTo(testPoint) <= maximumDistance;
-        }
 
         public bool ClosestPoints(Curve otherCurve, out Point3d pointOnThisCurve, out Point3d pointOnOtherCurve)
         {
@@ -244,6 +230,12 @@ namespace Rhino.Geometry
             return ts.ToArray();
         }
 
+        public bool ClosestPoint(Point3d testPoint, out double t, double maximumDistance)
+        {
+            ClosestPoint(testPoint, out t);
+            return maximumDistance <= 0 || PointAt(t).DistanceTo(testPoint) <= maximumDistance;
+        }
+
         public double[] DivideByCount(int segmentCount, bool includeEnds, out Point3d[] points)
         {
             double[] ts = DivideByCount(segmentCount, includeEnds);
@@ -251,19 +243,9 @@ namespace Rhino.Geometry
             return ts;
         }
 
-        public double[] DivideByLength(double segmentLength, bool includeEnds)
-        {
-            if (segmentLength <= 0) return null;
-            int n = (int)Math.Floor(GetLength() / segmentLength);
-            var ts = new List<double>();
-            for (int i = includeEnds ? 0 : 1; i <= n; i++) ts.Add(ParameterAtLength(i * segmentLength));
-            return ts.ToArray();
-        }
-
         public bool TryGetPolyline(out Polyline polyline) { polyline = AsPolyline; return points.Count >= 2; }
 
         public PolylineCurve ToPolyline(double tolerance, double angleTolerance, double minimumLength, double maximumLength) { return new PolylineCurve(points); }
-        public PolylineCurve ToPolyline(int mainSegmentCount, int subSegmentCount, double maxAngleRadians, double maxChordLengthRatio, double maxAspectRatio, double tolerance, double minEdgeLength, double maxEdgeLength, bool keepStartPoint) { return new PolylineCurve(points); }
 
         public NurbsCurve ToNurbsCurve() { return new NurbsCurve(points); }
         public Curve DuplicateCurve() { return (Curve)Duplicate(); }
@@ -281,24 +263,6 @@ namespace Rhino.Geometry
         }
 
         public override BoundingBox GetBoundingBox(bool accurate) { return new BoundingBox(points); }
-
-        public bool MakeClosed(double tolerance)
-        {
-            if (IsClosed) return true;
-            if (points.Count < 3) return false;
-            points.Add(points[0]);
-            return true;
-        }
-
-        public CurveOrientation ClosedCurveOrientation() { return ClosedCurveOrientation(Vector3d.ZAxis); }
-        public CurveOrientation ClosedCurveOrientation(Plane plane) { return ClosedCurveOrientation(plane.ZAxis); }
-
-        public CurveOrientation ClosedCurveOrientation(Vector3d upDirection)
-        {
-            if (!IsClosed) return CurveOrientation.Undefined;
-            double a = SignedArea(points, upDirection);
-            return a > 0 ? CurveOrientation.CounterClockwise : a < 0 ? CurveOrientation.Clockwise : CurveOrientation.Undefined;
-        }
 
         internal static double SignedArea(IList<Point3d> pts, Vector3d up)
         {
@@ -331,15 +295,6 @@ namespace Rhino.Geometry
         private static List<Point3d> Local(IEnumerable<Point3d> pts, Plane plane)
         {
             return pts.Select(q => { plane.RemapToPlaneSpace(q, out Point3d r); return r; }).ToList();
-        }
-
-        /// <summary>How two closed planar curves lie to each other on the plane.</summary>
-        public static RegionContainment PlanarClosedCurveRelationship(Curve curveA, Curve curveB, Plane testPlane, double tolerance)
-        {
-            if (Intersect.Intersection.CurveCurve(curveA, curveB, tolerance, tolerance).Count > 0) return RegionContainment.MutualIntersection;
-            if (curveB.points.All(p => curveA.Contains(p, testPlane, tolerance) != PointContainment.Outside)) return RegionContainment.BInsideA;
-            if (curveA.points.All(p => curveB.Contains(p, testPlane, tolerance) != PointContainment.Outside)) return RegionContainment.AInsideB;
-            return RegionContainment.Disjoint;
         }
 
         public static Curve ProjectToPlane(Curve curve, Plane plane)
@@ -431,23 +386,6 @@ namespace Rhino.Geometry
 
         public static Curve[] CreateBooleanUnion(IEnumerable<Curve> curves) { return CreateBooleanUnion(curves, 1e-6); }
 
-        public static Curve[] CreateBooleanDifference(Curve curveA, Curve curveB, double tolerance)
-        {
-            return Clipper2Geometry.Boolean(new[] { curveA }, new[] { curveB }, ClipType.Difference);
-        }
-
-        public static Curve[] CreateBooleanDifference(Curve curveA, IEnumerable<Curve> subtractors, double tolerance)
-        {
-            return Clipper2Geometry.Boolean(new[] { curveA }, subtractors, ClipType.Difference);
-        }
-
-        public static Curve[] CreateBooleanIntersection(Curve curveA, Curve curveB, double tolerance)
-        {
-            return Clipper2Geometry.Boolean(new[] { curveA }, new[] { curveB }, ClipType.Intersection);
-        }
-
-        public static Curve CreateControlPointCurve(IEnumerable<Point3d> points, int degree) { return new NurbsCurve(points); }
-        public static Curve CreateInterpolatedCurve(IEnumerable<Point3d> points, int degree) { return new NurbsCurve(points); }
 
         /// <summary>The pieces between the parameters, in order; a closed curve wraps round its seam.</summary>
         public Curve[] Split(IEnumerable<double> t)
@@ -469,8 +407,6 @@ namespace Rhino.Geometry
             return result.ToArray();
         }
 
-        public Curve[] Split(double t) { return Split(new[] { t }); }
-
         public Curve Trim(double t0, double t1)
         {
             var pts = new List<Point3d> { PointAt(t0) };
@@ -479,23 +415,9 @@ namespace Rhino.Geometry
             return new PolylineCurve(pts);
         }
 
-        public Curve Trim(Interval domain) { return Trim(domain.T0, domain.T1); }
-
-        public Curve Extend(CurveEnd side, double length, CurveExtensionStyle style)
-        {
-            var c = new PolylineCurve(points);
-            int n = c.points.Count;
-            if (n < 2) return c;
-            if (side != CurveEnd.End) { var l = new Line(c.points[1], c.points[0]); l.Extend(0, length); c.points[0] = l.To; }
-            if (side != CurveEnd.Start) { var l = new Line(c.points[n - 2], c.points[n - 1]); l.Extend(0, length); c.points[n - 1] = l.To; }
-            return c;
-        }
-
         public Point3d[] GetPoints() { return points.ToArray(); }
     }
 
-    public enum CurveEnd { None = 0, Start = 1, End = 2, Both = 3 }
-    public enum CurveExtensionStyle { Line = 0, Arc = 1, Smooth = 2 }
 
     public class PolylineCurve : Curve
     {
@@ -504,8 +426,7 @@ namespace Rhino.Geometry
         public PolylineCurve(PolylineCurve other) : base(other) { }
         public int PointCount => points.Count;
         public Point3d Point(int index) { return points[index]; }
-        public void SetPoint(int index, Point3d point) { points[index] = point; }
-        public new Polyline ToPolyline() { return AsPolyline; }
+        public Polyline ToPolyline() { return AsPolyline; }
     }
 
     public class NurbsCurve : Curve
@@ -513,19 +434,6 @@ namespace Rhino.Geometry
         public NurbsCurve() { }
         public NurbsCurve(IEnumerable<Point3d> points) : base(points) { }
         public NurbsCurve(NurbsCurve other) : base(other) { }
-        public NurbsCurvePointList Points => new NurbsCurvePointList(points);
-
-        public static NurbsCurve Create(bool periodic, int degree, IEnumerable<Point3d> points) { return new NurbsCurve(points); }
-    }
-
-    public class NurbsCurvePointList : IEnumerable<Point3d>
-    {
-        private readonly List<Point3d> points;
-        internal NurbsCurvePointList(List<Point3d> points) { this.points = points; }
-        public int Count => points.Count;
-        public Point3d this[int index] => points[index];
-        public IEnumerator<Point3d> GetEnumerator() { return points.GetEnumerator(); }
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public class LineCurve : Curve
@@ -533,11 +441,6 @@ namespace Rhino.Geometry
         public LineCurve(Line line) : base(new[] { line.From, line.To }) { }
         public LineCurve(Point3d from, Point3d to) : base(new[] { from, to }) { }
         public Line Line => new Line(PointAtStart, PointAtEnd);
-    }
-
-    public class ArcCurve : Curve
-    {
-        public ArcCurve(Circle circle) : base(circle.ToNurbsCurve().GetPoints()) { }
     }
 
     public class AreaMassProperties

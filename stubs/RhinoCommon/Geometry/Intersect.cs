@@ -11,13 +11,9 @@ namespace Rhino.Geometry.Intersect
         public bool IsPoint { get; internal set; } = true;
         public bool IsOverlap => !IsPoint;
         public Point3d PointA { get; internal set; }
-        public Point3d PointA2 { get; internal set; }
         public Point3d PointB { get; internal set; }
-        public Point3d PointB2 { get; internal set; }
         public double ParameterA { get; internal set; }
-        public double ParameterB { get; internal set; }
         public Interval OverlapA { get; internal set; }
-        public Interval OverlapB { get; internal set; }
     }
 
     public class CurveIntersections : IEnumerable<IntersectionEvent>
@@ -54,22 +50,21 @@ namespace Rhino.Geometry.Intersect
                         if ((hi - lo) * la.Length <= tol)
                         {
                             Point3d p = la.PointAt(lo);
-                            events.Add(new IntersectionEvent { PointA = p, PointB = p, ParameterA = i + lo, ParameterB = j + Math.Max(0, Math.Min(1, lb.ClosestParameter(p))) });
+                            events.Add(new IntersectionEvent { PointA = p, PointB = p, ParameterA = i + lo });
                             continue;
                         }
                         events.Add(new IntersectionEvent
                         {
                             IsPoint = false,
-                            PointA = la.PointAt(lo), PointA2 = la.PointAt(hi), PointB = la.PointAt(lo), PointB2 = la.PointAt(hi),
-                            ParameterA = i + lo, ParameterB = j + lb.ClosestParameter(la.PointAt(lo)),
-                            OverlapA = new Interval(i + lo, i + hi), OverlapB = new Interval(j + lb.ClosestParameter(la.PointAt(lo)), j + lb.ClosestParameter(la.PointAt(hi))),
+                            PointA = la.PointAt(lo), PointB = la.PointAt(lo),
+                            ParameterA = i + lo, OverlapA = new Interval(i + lo, i + hi),
                         });
                         continue;
                     }
                     if (!ClosestSegmentParameters(la, lb, out double ta, out double tb)) continue;
                     Point3d pa = la.PointAt(ta), pb = lb.PointAt(tb);
                     if (pa.DistanceTo(pb) > tol) continue;
-                    events.Add(new IntersectionEvent { PointA = pa, PointB = pb, ParameterA = i + ta, ParameterB = j + tb });
+                    events.Add(new IntersectionEvent { PointA = pa, PointB = pb, ParameterA = i + ta });
                 }
             // A crossing at a shared vertex of two segments is one event.
             var unique = new List<IntersectionEvent>();
@@ -77,8 +72,6 @@ namespace Rhino.Geometry.Intersect
                 if (!e.IsPoint || !unique.Any(u => u.IsPoint && u.PointA.DistanceTo(e.PointA) <= tol)) unique.Add(e);
             return new CurveIntersections(unique);
         }
-
-        public static CurveIntersections CurveSelf(Curve curve, double tolerance) { return new CurveIntersections(new List<IntersectionEvent>()); }
 
         private static bool ClosestSegmentParameters(Line a, Line b, out double ta, out double tb)
         {
@@ -102,13 +95,6 @@ namespace Rhino.Geometry.Intersect
             return true;
         }
 
-        public static bool LineLine(Line lineA, Line lineB, out double a, out double b, double tolerance, bool finiteSegments)
-        {
-            if (!LineLine(lineA, lineB, out a, out b)) return false;
-            if (finiteSegments && (a < 0 || a > 1 || b < 0 || b > 1)) return false;
-            return tolerance <= 0 || lineA.PointAt(a).DistanceTo(lineB.PointAt(b)) <= tolerance;
-        }
-
         /// <summary>The parameter on the infinite line where it meets the plane.</summary>
         public static bool LinePlane(Line line, Plane plane, out double lineParameter)
         {
@@ -129,7 +115,7 @@ namespace Rhino.Geometry.Intersect
                 double d0 = plane.DistanceTo(p[i]), d1 = plane.DistanceTo(p[i + 1]);
                 if (Math.Abs(d0) <= tolerance && Math.Abs(d1) <= tolerance)
                 {
-                    events.Add(new IntersectionEvent { IsPoint = false, PointA = p[i], PointA2 = p[i + 1], PointB = p[i], PointB2 = p[i + 1], ParameterA = i, OverlapA = new Interval(i, i + 1) });
+                    events.Add(new IntersectionEvent { IsPoint = false, PointA = p[i], PointB = p[i], ParameterA = i, OverlapA = new Interval(i, i + 1) });
                     continue;
                 }
                 if ((d0 > tolerance && d1 > tolerance) || (d0 < -tolerance && d1 < -tolerance)) continue;
@@ -177,7 +163,7 @@ namespace Rhino.Geometry.Intersect
             foreach (var face in brep.faceList)
             {
                 if (!face.TryGetPlane(out Plane plane)) continue;
-                var line = new Line(ray.Position, ray.Direction);
+                var line = new Line(ray.Position, ray.Position + ray.Direction);
                 if (!LinePlane(line, plane, out double t) || t <= 1e-9) continue;
                 Point3d x = line.PointAt(t);
                 if (new PolylineCurve(face.Outline).Contains(x, plane, 1e-9) != PointContainment.Outside) hits.Add((t, x));

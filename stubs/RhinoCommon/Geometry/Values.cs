@@ -12,8 +12,6 @@ namespace Rhino
         public const double ZeroTolerance = 1e-12;
         public const double UnsetValue = -1.23432101234321e+308;
         public const int UnsetIntIndex = -2147483647;
-        public static double ToRadians(double degrees) { return degrees * Math.PI / 180.0; }
-        public static double ToDegrees(double radians) { return radians * 180.0 / Math.PI; }
     }
 }
 
@@ -37,7 +35,6 @@ namespace Rhino.Geometry
         public double DistanceTo(Point3d other) { return (this - other).Length; }
         public double DistanceToSquared(Point3d other) { return (this - other).SquareLength; }
         public void Transform(Transform xform) { this = xform * this; }
-        public bool EpsilonEquals(Point3d other, double epsilon) { return Math.Abs(X - other.X) <= epsilon && Math.Abs(Y - other.Y) <= epsilon && Math.Abs(Z - other.Z) <= epsilon; }
 
         public static Point3d operator +(Point3d p, Vector3d v) { return new Point3d(p.X + v.X, p.Y + v.Y, p.Z + v.Z); }
         public static Point3d operator +(Vector3d v, Point3d p) { return p + v; }
@@ -93,7 +90,6 @@ namespace Rhino.Geometry
 
         public double Length => Math.Sqrt(SquareLength);
         public double SquareLength => X * X + Y * Y + Z * Z;
-        public bool IsZero => X == 0 && Y == 0 && Z == 0;
         public bool IsValid => X != RhinoMath.UnsetValue && !double.IsNaN(X) && !double.IsNaN(Y) && !double.IsNaN(Z);
 
         public bool Unitize()
@@ -113,36 +109,8 @@ namespace Rhino.Geometry
             this = p - o;
         }
 
-        /// <summary>Rotates the vector by the angle (radians) about the axis, right-handed.</summary>
-        public bool Rotate(double angle, Vector3d axis)
-        {
-            Transform(Geometry.Transform.Rotation(angle, axis, Point3d.Origin));
-            return true;
-        }
-
-        public bool IsParallelTo(Vector3d other) { return IsParallelTo(other, Math.PI / 180.0) != 0; }
-
-        /// <summary>1 when parallel, -1 when anti-parallel, 0 otherwise.</summary>
-        public int IsParallelTo(Vector3d other, double angleTolerance)
-        {
-            double l = Length * other.Length;
-            if (l <= 0) return 0;
-            double cos = (this * other) / l;
-            if (cos >= Math.Cos(angleTolerance)) return 1;
-            if (cos <= -Math.Cos(angleTolerance)) return -1;
-            return 0;
-        }
-
-        public bool IsPerpendicularTo(Vector3d other)
-        {
-            double l = Length * other.Length;
-            return l > 0 && Math.Abs((this * other) / l) <= Math.Sin(Math.PI / 180.0);
-        }
-
         public static Vector3d CrossProduct(Vector3d a, Vector3d b) { return new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X); }
         public static double Multiply(Vector3d a, Vector3d b) { return a * b; }
-        public static Vector3d Multiply(Vector3d v, double t) { return v * t; }
-        public static Vector3d Add(Vector3d a, Vector3d b) { return a + b; }
 
         /// <summary>The angle between two vectors, from 0 to pi.</summary>
         public static double VectorAngle(Vector3d a, Vector3d b)
@@ -150,14 +118,6 @@ namespace Rhino.Geometry
             double l = a.Length * b.Length;
             if (l <= 0) return RhinoMath.UnsetValue;
             return Math.Acos(Math.Max(-1, Math.Min(1, (a * b) / l)));
-        }
-
-        /// <summary>The angle from a to b measured counter-clockwise about the plane's normal, from 0 to 2 pi.</summary>
-        public static double VectorAngle(Vector3d a, Vector3d b, Plane plane)
-        {
-            double ax = a * plane.XAxis, ay = a * plane.YAxis, bx = b * plane.XAxis, by = b * plane.YAxis;
-            double angle = Math.Atan2(by, bx) - Math.Atan2(ay, ax);
-            return angle < 0 ? angle + 2 * Math.PI : angle;
         }
 
         public static Vector3d operator +(Vector3d a, Vector3d b) { return new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
@@ -177,14 +137,6 @@ namespace Rhino.Geometry
         public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", X, Y, Z); }
     }
 
-    public struct Vector3f
-    {
-        public Vector3f(float x, float y, float z) { X = x; Y = y; Z = z; }
-        public float X { get; set; }
-        public float Y { get; set; }
-        public float Z { get; set; }
-    }
-
     public struct Interval
     {
         public Interval(double t0, double t1) { T0 = t0; T1 = t1; }
@@ -195,8 +147,6 @@ namespace Rhino.Geometry
         public double Length => T1 - T0;
         public double Mid => (T0 + T1) / 2;
         public double ParameterAt(double normalized) { return T0 + normalized * (T1 - T0); }
-        public double NormalizedParameterAt(double t) { return Length == 0 ? 0 : (t - T0) / Length; }
-        public bool IncludesParameter(double t) { return t >= Min && t <= Max; }
     }
 
     public struct Plane
@@ -226,14 +176,10 @@ namespace Rhino.Geometry
         public Vector3d YAxis { get => yAxis; set => yAxis = value; }
         public Vector3d ZAxis { get => zAxis; set => zAxis = value; }
         public Vector3d Normal => zAxis;
-        public double OriginX { get => Origin.X; set => Origin = new Point3d(value, Origin.Y, Origin.Z); }
         public double OriginY { get => Origin.Y; set => Origin = new Point3d(Origin.X, value, Origin.Z); }
-        public double OriginZ { get => Origin.Z; set => Origin = new Point3d(Origin.X, Origin.Y, value); }
         public bool IsValid => Origin.IsValid && xAxis.Length > 0.5 && yAxis.Length > 0.5;
 
         public static Plane WorldXY => new Plane(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis);
-        public static Plane WorldYZ => new Plane(Point3d.Origin, Vector3d.YAxis, Vector3d.ZAxis);
-        public static Plane WorldZX => new Plane(Point3d.Origin, Vector3d.ZAxis, Vector3d.XAxis);
         public static Plane Unset => new Plane { Origin = Point3d.Unset, xAxis = Vector3d.Unset, yAxis = Vector3d.Unset, zAxis = Vector3d.Unset };
 
         public Point3d PointAt(double u, double v) { return Origin + u * xAxis + v * yAxis; }
@@ -261,8 +207,6 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public void Flip() { Vector3d x = xAxis; xAxis = yAxis; yAxis = x; zAxis = -zAxis; }
-
         /// <summary>The point's coordinates on the plane (X, Y) and its height over it (Z).</summary>
         public bool RemapToPlaneSpace(Point3d ptSample, out Point3d ptPlane)
         {
@@ -278,7 +222,6 @@ namespace Rhino.Geometry
     {
         public Line(Point3d from, Point3d to) { From = from; To = to; }
         public Line(double x0, double y0, double z0, double x1, double y1, double z1) : this(new Point3d(x0, y0, z0), new Point3d(x1, y1, z1)) { }
-        public Line(Point3d start, Vector3d span) : this(start, start + span) { }
         public Line(Point3d start, Vector3d direction, double length)
         {
             Vector3d d = direction; d.Unitize();
@@ -329,7 +272,6 @@ namespace Rhino.Geometry
         public void Flip() { Point3d p = From; From = To; To = p; }
         public bool Transform(Transform xform) { From = xform * From; To = xform * To; return true; }
         public NurbsCurve ToNurbsCurve() { return new NurbsCurve(new[] { From, To }); }
-        public BoundingBox BoundingBox => new BoundingBox(new[] { From, To });
         public override string ToString() { return From + "," + To; }
     }
 
@@ -351,8 +293,6 @@ namespace Rhino.Geometry
         public bool IsValid => Min.X <= Max.X && Min.Y <= Max.Y && Min.Z <= Max.Z;
         public Point3d Center => (Min + Max) / 2;
         public Vector3d Diagonal => Max - Min;
-        public double Area { get { Vector3d d = Diagonal; return 2 * (d.X * d.Y + d.Y * d.Z + d.Z * d.X); } }
-        public double Volume { get { Vector3d d = Diagonal; return d.X * d.Y * d.Z; } }
 
         public void Union(Point3d p)
         {
@@ -406,13 +346,6 @@ namespace Rhino.Geometry
         }
 
         public static Transform Identity => new Transform(1);
-        public bool IsIdentity => this == Identity;
-
-        public double this[int row, int column]
-        {
-            get { return ToArray()[row * 4 + column]; }
-            set { double[] m = ToArray(); m[row * 4 + column] = value; this = FromArray(m); }
-        }
 
         private double[] ToArray() { return new[] { M00, M01, M02, M03, M10, M11, M12, M13, M20, M21, M22, M23, M30, M31, M32, M33 }; }
 
@@ -428,8 +361,6 @@ namespace Rhino.Geometry
             return t;
         }
 
-        public static Transform Translation(double dx, double dy, double dz) { return Translation(new Vector3d(dx, dy, dz)); }
-
         /// <summary>Rotation by the angle (radians) about the axis through the centre (Rodrigues).</summary>
         public static Transform Rotation(double angle, Vector3d axis, Point3d center)
         {
@@ -442,26 +373,10 @@ namespace Rhino.Geometry
             return Translation((Vector3d)center) * r * Translation(-(Vector3d)center);
         }
 
-        /// <summary>The rotation that turns the start direction into the end direction.</summary>
-        public static Transform Rotation(Vector3d startDirection, Vector3d endDirection, Point3d rotationCenter)
-        {
-            Vector3d axis = Vector3d.CrossProduct(startDirection, endDirection);
-            double angle = Vector3d.VectorAngle(startDirection, endDirection);
-            if (axis.Length < RhinoMath.ZeroTolerance) axis = Math.Abs(angle) < 1e-9 ? Vector3d.ZAxis : new Plane(rotationCenter, startDirection).XAxis;
-            return Rotation(angle, axis, rotationCenter);
-        }
-
         public static Transform Scale(Point3d anchor, double scaleFactor)
         {
             Transform s = new Transform(scaleFactor);
             return Translation((Vector3d)anchor) * s * Translation(-(Vector3d)anchor);
-        }
-
-        public static Transform Scale(Plane plane, double xScaleFactor, double yScaleFactor, double zScaleFactor)
-        {
-            Transform s = Identity;
-            s.M00 = xScaleFactor; s.M11 = yScaleFactor; s.M22 = zScaleFactor;
-            return ChangeBasis(Plane.WorldXY, plane) * s * ChangeBasis(plane, Plane.WorldXY);
         }
 
         /// <summary>Reflection in the plane through the point with the given normal.</summary>
@@ -474,8 +389,6 @@ namespace Rhino.Geometry
             m.M20 = -2 * n.Z * n.X; m.M21 = -2 * n.Z * n.Y; m.M22 = 1 - 2 * n.Z * n.Z;
             return Translation((Vector3d)pointOnMirrorPlane) * m * Translation(-(Vector3d)pointOnMirrorPlane);
         }
-
-        public static Transform Mirror(Plane mirrorPlane) { return Mirror(mirrorPlane.Origin, mirrorPlane.ZAxis); }
 
         /// <summary>Moves geometry on the first plane to the same place on the second.</summary>
         public static Transform PlaneToPlane(Plane plane0, Plane plane1)
@@ -558,11 +471,9 @@ namespace Rhino.Geometry
     {
         public Circle(Point3d center, double radius) : this(new Plane(center, Vector3d.ZAxis), radius) { }
         public Circle(Plane plane, double radius) { Plane = plane; Radius = radius; }
-        public Circle(Plane plane, Point3d center, double radius) { plane.Origin = center; Plane = plane; Radius = radius; }
         public Plane Plane { get; set; }
         public double Radius { get; set; }
         public Point3d Center => Plane.Origin;
-        public double Circumference => 2 * Math.PI * Radius;
         public Point3d PointAt(double t) { return Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t)); }
 
         /// <summary>The circle as a closed curve of 64 points along it.</summary>
@@ -612,22 +523,11 @@ namespace Rhino.Geometry
         public Box(Plane basePlane, Interval xSize, Interval ySize, Interval zSize) { Plane = basePlane; X = xSize; Y = ySize; Z = zSize; }
         public Box(BoundingBox bbox) : this(Plane.WorldXY, new Interval(bbox.Min.X, bbox.Max.X), new Interval(bbox.Min.Y, bbox.Max.Y), new Interval(bbox.Min.Z, bbox.Max.Z)) { }
 
-        /// <summary>The box on the plane that holds the points.</summary>
-        public Box(Plane basePlane, IEnumerable<Point3d> points)
-        {
-            var local = points.Select(p => { basePlane.RemapToPlaneSpace(p, out Point3d q); return q; }).ToList();
-            var bbox = new BoundingBox(local);
-            Plane = basePlane;
-            X = new Interval(bbox.Min.X, bbox.Max.X); Y = new Interval(bbox.Min.Y, bbox.Max.Y); Z = new Interval(bbox.Min.Z, bbox.Max.Z);
-        }
-
         public static Box Unset => new Box(Plane.Unset, new Interval(RhinoMath.UnsetValue, RhinoMath.UnsetValue), new Interval(RhinoMath.UnsetValue, RhinoMath.UnsetValue), new Interval(RhinoMath.UnsetValue, RhinoMath.UnsetValue));
         public Plane Plane { get; }
         public Interval X { get; }
         public Interval Y { get; }
         public Interval Z { get; }
-        public Point3d Center => Plane.PointAt(X.Mid, Y.Mid, Z.Mid);
-        public double Volume => Math.Abs(X.Length * Y.Length * Z.Length);
         public BoundingBox BoundingBox => Plane.IsValid ? new BoundingBox(GetCorners()) : BoundingBox.Empty;
 
         public Point3d[] GetCorners()

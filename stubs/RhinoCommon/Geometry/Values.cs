@@ -393,7 +393,7 @@ namespace Rhino.Geometry
         /// <summary>Moves geometry on the first plane to the same place on the second.</summary>
         public static Transform PlaneToPlane(Plane plane0, Plane plane1)
         {
-            return ChangeBasis(Plane.WorldXY, plane1) * ChangeBasis(plane0, Plane.WorldXY);
+            return ChangeBasis(plane1, Plane.WorldXY) * ChangeBasis(Plane.WorldXY, plane0);
         }
 
         /// <summary>Takes coordinates on plane0 to coordinates on plane1.</summary>

@@ -889,9 +889,9 @@ namespace AutoPlanning
             int result = 0;
             var lhwUpper = ClearanceSettingManager.Instance.LowHeightWidthLimit.Item2;
             var mhwUpper = ClearanceSettingManager.Instance.MidHeightWidthLimit.Item2;
-            var hhwUpper = ClearanceSettingManager.Instance.MidHeightWidthLimit.Item2;
+            var hhwUpper = ClearanceSettingManager.Instance.HighHeightWidthLimit.Item2;
             var mhwLower = ClearanceSettingManager.Instance.MidHeightWidthLimit.Item1;
-            var hhwLower = ClearanceSettingManager.Instance.MidHeightWidthLimit.Item1;
+            var hhwLower = ClearanceSettingManager.Instance.HighHeightWidthLimit.Item1;
             if (buildingHeight <= mhwLower)
             {
                 result = lhwUpper;

@@ -110,8 +110,8 @@ namespace AutoPlanning
                 }
                 else
                 {
+                    points = Solver.SiteCurveGrid(false, OriginalBuildings, curve);
                     var generation = new MyGeneration(OriginalBuildings, 0);
-                    // points is still empty on this path, because no grid is built for it.
                     generation.SearchPositionWithoutPointWithoutRotation(points);
                 }
 

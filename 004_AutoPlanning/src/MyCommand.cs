@@ -267,6 +267,7 @@ namespace AutoPlanning
 
         public static void ClearCalculationAndRestart()
         {
+            SwitchOffOptions();
             DesignOptions.CalSolutions.Clear();
             DesignOptions.CompositionSolutions.Clear();
             DesignOptions.Options.Clear();
@@ -416,20 +417,24 @@ namespace AutoPlanning
             uploader.SyncCustomBuildingPrototypeCommitRelationship();
         }
 
+        /// <summary>
+        /// Display conduits, mouse callbacks and gumballs are switched off, and the active layout's
+        /// helper points removed, before the lists are cleared. Otherwise, detached generations
+        /// would keep drawing and reacting to input.
+        /// </summary>
+        private static void SwitchOffOptions()
+        {
+            foreach (var designOption in DesignOptions.Options)
+                foreach (var child in designOption.ChildGeneration)
+                {
+                    child.IsActive = false;
+                    child.ClearDisplayObject();
+                }
+        }
+
         public static void ClearGenerationAndRestart()
         {
-            // Display conduits and mouse callbacks are switched off before the lists are cleared.
-            // Otherwise, detached generations would keep drawing and reacting to input.
-            if (DesignOptions.Options.Count > 0)
-            {
-                foreach (var designOption in DesignOptions.Options)
-                    foreach (var child in designOption.ChildGeneration)
-                    {
-                        child.Display.Enabled = false;
-                        child.MouseCallback.Enabled = false;
-                        child.CloseAllGumballs();
-                    }
-            }
+            SwitchOffOptions();
 
             BuildingTypeManager.CustomBuildingPrototypes.Clear();
             DesignOptions.CompositionSolutions.Clear();
@@ -1601,7 +1606,7 @@ namespace AutoPlanning
                 var prototype = BuildingTypeManager.BuildingPrototypes[index];
                 var baseId = prototype.BasePrototypeID;
                 foreach (var prototype1 in BuildingTypeManager.ImportedPrototypes)
-                    if (baseId == prototype1.BasePrototypeID)
+                    if (baseId == prototype1.ID)
                     {
                         prototype1.IsPoint = EditViewModel.Instance.IsPoint;
                         break;

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using AutoPlanning.Database;
 using AutoPlanning.Manager;
 using Xunit;
@@ -31,6 +33,16 @@ namespace AutoPlanning.Tests
             Assert.True(sun.IsContinuous);
             Assert.Equal(1, sun.StandardHours);
             Assert.Equal(12, sun.SunLightList.Count);
+        }
+
+        [Fact]
+        public void WidthLimitFollowsTheHeightBandOfTheCodes()
+        {
+            DatabaseFixture.SetLocation("浙江省", "杭州");
+            ClearanceSettingManager.Instance.UpdateData();
+            var limit = typeof(BuildingPrototype).GetMethod("GetWidthLimit", BindingFlags.NonPublic | BindingFlags.Instance);
+            // The rows '3:0,8:5,19:6': no limit up to 8, then 5 up to 19, then 6.
+            Assert.Equal(new object[] { 0, 5, 6 }, new[] { 8.0, 19.0, 30.0 }.Select(h => limit.Invoke(new BuildingPrototype(), new object[] { h })));
         }
 
         [Fact]

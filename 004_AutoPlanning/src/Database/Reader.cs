@@ -224,6 +224,7 @@ namespace AutoPlanning.Database
             MainViewModel.Instance.CoverageRatio = mysiteManager.CoverageRatio;
             MainViewModel.Instance.MaxHeight = mysiteManager.MysiteObj.MaxHeight;
             MainViewModel.Instance.OtherBuildingArea = mysiteManager.OtherBuildingArea;
+            MainViewModel.Instance.IsHeightControl = mysiteManager.IsHeightControl;
 
             ReferencedCurve redLine = mysiteManager.MysiteObj.SiteRedline;
             // Only valid geometry replaces the current singleton state and turns on its indicator;
@@ -297,6 +298,7 @@ namespace AutoPlanning.Database
             MainViewModel.Instance.UseDualComposition = settingManager.IsDuable;
             MainViewModel.Instance.SMLimit = settingManager.SMLimit;
             MainViewModel.Instance.SMRatio = settingManager.SMRatio;
+            MainViewModel.Instance.IsSMLimited = settingManager.IsSMLimited;
         }
 
         /// <summary>

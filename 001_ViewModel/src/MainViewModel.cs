@@ -353,10 +353,9 @@ namespace ViewModel
         /// <summary>
         /// Restores the planning defaults for a new round. The child view models are replaced,
         /// while GSetting, the login and register info, ProjectViewModel, ProjectInfo and PubSub
-        /// are kept. Most values are written to backing fields, so no PropertyChanged is raised and
-        /// setter side effects do not run. That includes the floor-range update and the service
-        /// calls. The replaced child view models are plain properties and raise no notification
-        /// either.
+        /// are kept. Most values are written to backing fields, so setter side effects do not run.
+        /// That includes the floor-range update and the service calls. One notice of all properties
+        /// at the end lets the window show the new values and the replaced child view models.
         /// </summary>
         public void Reset()
         {
@@ -435,6 +434,7 @@ namespace ViewModel
             outputData = null;
             outputDatas.Clear();
             #endregion
+            OnPropertyChanged(string.Empty);
         }
 
         #region 主窗口标题绑定参数

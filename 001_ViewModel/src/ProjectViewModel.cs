@@ -22,7 +22,8 @@ namespace ViewModel
         private IRhinoService WpfService;
 
         /// <summary>
-        /// -1 means no project is selected.
+        /// -1 means no project is selected. The index is into FilteredProjectDataList, and the
+        /// project chosen there becomes the current one.
         /// </summary>
         private int projectSelectedIndex = -1;
         private string searchKeyWord = "";
@@ -40,6 +41,11 @@ namespace ViewModel
             set
             {
                 projectSelectedIndex = value;
+                if (value >= 0 && value < FilteredProjectDataList.Count)
+                {
+                    CurrentProjectInfo.Instance.ProjectId = FilteredProjectDataList[value].ProjectID;
+                    CurrentProjectInfo.Instance.Name = FilteredProjectDataList[value].Name;
+                }
                 OnPropertyChanged(nameof(ProjectSelectedIndex));
             }
         }

@@ -51,6 +51,28 @@ namespace AutoPlanning.Tests
         }
 
         [Fact]
+        public void ProjectChosenFromTheListOpensWithItsHistory()
+        {
+            new LoginInfo { UserId = new Random().Next(100000, 200000) };
+            new CurrentProjectInfo();
+            new Uploader().SyncNewProject("一期", Guid.NewGuid().ToString());
+            string projectId = Guid.NewGuid().ToString();
+            new Uploader().SyncNewProject("二期", projectId);
+
+            // A new session: the list is read and the second project chosen through the search.
+            new CurrentProjectInfo();
+            var projects = new ProjectViewModel(null, null);
+            new Reader().ReadUserProject();
+            projects.SearchKeyWord = "二";
+            projects.ProjectSelectedIndex = 0;
+            Assert.Equal(projectId, CurrentProjectInfo.Instance.ProjectId);
+            Assert.Equal("二期", CurrentProjectInfo.Instance.Name);
+            CommitManager.Instance.CurrentCommitNode = null;
+            new Reader().ReadCommitHistory();
+            Assert.Equal("新建项目", CommitManager.Instance.CurrentCommitNode.Content);
+        }
+
+        [Fact]
         public void PrototypeOutlineBoundsAndUnitsReadBack()
         {
             string unitId = Guid.NewGuid().ToString();

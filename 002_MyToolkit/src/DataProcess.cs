@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -69,10 +70,8 @@ namespace MyToolkit
                 CityData cityData = GetCity(root, province, city);
                 if (cityData != null)
                 {
-                    // double.Parse uses the current culture, so a decimal comma locale can misread
-                    // the stored text.
-                    latitude = double.Parse(cityData.Latitude);
-                    longitude = double.Parse(cityData.Longitude);
+                    latitude = double.Parse(cityData.Latitude, CultureInfo.InvariantCulture);
+                    longitude = double.Parse(cityData.Longitude, CultureInfo.InvariantCulture);
                 }
                 else
                 {

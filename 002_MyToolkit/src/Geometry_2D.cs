@@ -275,18 +275,32 @@ namespace MyToolkit
             // 最终计算得到的顶点，每个三角形就是[0],[1],[2]
             List<IPolygon> triangles = hullGenerator.GetValidTriangles();
 
-            // 转回线 Polyline
-            List<Point3d> pts = new List<Point3d>();
-            // Takes the first vertex of each triangle, in the order returned, as the outline
-            // points.
+            // 只属于一个三角形的边即为外轮廓边
+            List<(Point, Point)> edges = new List<(Point, Point)>();
             foreach (var triangle in triangles)
             {
-                Point point = triangle.points[0];
-                Point3d pt = new Point3d(point.X, point.Y, 0);
-                pts.Add(pt);
+                for (int i = 0; i < 3; i++)
+                {
+                    Point a = triangle.points[i], b = triangle.points[(i + 1) % 3];
+                    int shared = edges.FindIndex(e => (e.Item1 == a && e.Item2 == b) || (e.Item1 == b && e.Item2 == a));
+                    if (shared >= 0)
+                        edges.RemoveAt(shared);
+                    else
+                        edges.Add((a, b));
+                }
             }
-            Point p = triangles[0].points[0];
-            pts.Add(new Point3d(p.X, p.Y, 0));
+
+            // 转回线 Polyline：轮廓边首尾相接
+            List<Point3d> pts = new List<Point3d>();
+            Point start = edges[0].Item1, p = start;
+            do
+            {
+                pts.Add(new Point3d(p.X, p.Y, 0));
+                int next = edges.FindIndex(e => e.Item1 == p || e.Item2 == p);
+                p = edges[next].Item1 == p ? edges[next].Item2 : edges[next].Item1;
+                edges.RemoveAt(next);
+            } while (p != start);
+            pts.Add(pts[0]);
             return new Polyline(pts);
         }
 
@@ -338,8 +352,8 @@ namespace MyToolkit
                 edgeAngles[i] = Math.Atan2(hullEdgesMatrix_Hull[i, 1], hullEdgesMatrix_Hull[i, 0]);
             }
 
-            //角度对 π/2 取模并取绝对值
-            edgeAngles = edgeAngles.Select(angle => Math.Abs(angle % (Math.PI / 2)))
+            //角度对 π/2 取模
+            edgeAngles = edgeAngles.Select(angle => angle % (Math.PI / 2))
                 .ToArray();
 
             // 去除重复角度
@@ -351,12 +365,13 @@ namespace MyToolkit
             //遍历所有角度，分别进行各个方向的矩形和角度计算
             for (int i = 0; i < edgeAngles.Length; i++)
             {
-                // Rotates the hull points by each candidate angle. The area of the axis-aligned
-                // box after rotation equals the area of a rectangle aligned with that edge.
+                // Rotates the hull points back by each candidate angle, so that edge lies along X.
+                // The area of the axis-aligned box after rotation equals the area of a rectangle
+                // aligned with that edge.
                 var rotation = new double[,]
                 {
-                { Math.Cos(edgeAngles[i]), Math.Sin(edgeAngles[i]) },
-                { -Math.Sin(edgeAngles[i]), Math.Cos(edgeAngles[i]) }
+                { Math.Cos(edgeAngles[i]), -Math.Sin(edgeAngles[i]) },
+                { Math.Sin(edgeAngles[i]), Math.Cos(edgeAngles[i]) }
                 };
                 //构建旋转矩阵
                 var rotationMatrix = Matrix<double>.Build.DenseOfArray(rotation);
@@ -372,8 +387,8 @@ namespace MyToolkit
             // 用最小矩形反求角度
             double[,] rotationTheta = new double[,]
             {
-                { Math.Cos(edgeAngles[indexMin]), -Math.Sin(edgeAngles[indexMin]) },
-                { Math.Sin(edgeAngles[indexMin]), Math.Cos(edgeAngles[indexMin]) }
+                { Math.Cos(edgeAngles[indexMin]), Math.Sin(edgeAngles[indexMin]) },
+                { -Math.Sin(edgeAngles[indexMin]), Math.Cos(edgeAngles[indexMin]) }
             };
             Matrix<double> ThetaMatrix = Matrix<double>.Build.DenseOfArray(rotationTheta);
             // 旋转矩阵进行恢复
@@ -385,9 +400,6 @@ namespace MyToolkit
                 Point3d pt = new Point3d(TureMatrix[i, 0], TureMatrix[i, 1], 0);
                 pointList2.Add(pt);
             }
-            // The box already repeats its first corner, so appending it again adds a second
-            // closing point.
-            pointList2.Add(pointList2[0]);
             return new Polyline(pointList2);
         }
 

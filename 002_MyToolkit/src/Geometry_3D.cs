@@ -28,9 +28,10 @@ namespace MyToolkit
 
             surface = tempFace;
 
-            // TryGetPolyline's result is ignored, so a curved outer loop gives an empty or invalid
-            // polyline.
-            tempFace.OuterLoop.To3dCurve().TryGetPolyline(out Polyline pl);
+            // 曲线外轮廓先离散成多段线
+            var outer = tempFace.OuterLoop.To3dCurve();
+            if (!outer.TryGetPolyline(out Polyline pl))
+                pl = outer.ToPolyline(0.01, 0.1, 0, 0).ToPolyline();
 
             return pl;
         }

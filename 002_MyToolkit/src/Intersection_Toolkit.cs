@@ -249,7 +249,7 @@ namespace MyToolkit
                 Point3d topbbox = bbox.Corner(true, true, true);
                 Point3d botleftbbox = bbox.Corner(false, true, true);
                 Point3d botrightbbox = bbox.Corner(false, false, true);
-                Point3d topleftbbox = bbox.Corner(true, false, false);
+                Point3d topleftbbox = bbox.Corner(true, false, true);
                 Polyline polyline_ = new Polyline(new Point3d[] { (topbbox), (botleftbbox), (botrightbbox), (topleftbbox), (topbbox) });
 
                 var intersections = Intersection.CurveCurve(curve, polyline_.ToNurbsCurve(), RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
@@ -345,15 +345,11 @@ namespace MyToolkit
                 // practical curve along vector.
                 Line l = new Line(c + vector * Math.Pow(10, 10), c - vector * Math.Pow(10, 10));
                 CurveIntersections intersections = Intersection.CurveCurve(curve, l.ToNurbsCurve(), RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
-                if (intersections.Count > 0)
+                if (intersections.Count > 1)
                 {
-                    Point3d p1 = intersections[0].PointA;
-                    // Reads a second event whenever at least one exists, so a single hit needs two
-                    // events to be present; the distance uses only X and Y.
-                    Point3d p2 = intersections[1].PointA;
-
-                    // Calculate the Euclidean distance between the two points
-                    dis = Math.Sqrt((p1.X - p2.X) * (p1.X - p2.X) + (p1.Y - p2.Y) * (p1.Y - p2.Y));
+                    // The extent runs from the first hit to the last along the direction
+                    var along = intersections.Select(e => (e.PointA - c) * vector).ToList();
+                    dis = (along.Max() - along.Min()) / vector.Length;
 
                 }
             }

@@ -29,14 +29,10 @@ namespace MyToolkit
             get { return mp_to; }
             set { mp_to = value; }
         }
-        /// <summary>
-        /// Set only by the constructors; a default struct or later changes to From or To leave it
-        /// stale.
-        /// </summary>
         internal MyPoint mp_middle;
         public MyPoint MidPoint
         {
-            get { return mp_middle; }
+            get { return new MyPoint((mp_from.X + mp_to.X) / 2, (mp_from.Y + mp_to.Y) / 2, (mp_from.Z + mp_to.Z) / 2); }
         }
         public double Length
         {

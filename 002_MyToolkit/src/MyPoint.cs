@@ -157,9 +157,11 @@ namespace MyToolkit
         }
         public double ToLineDistance(MyLine line)
         {
-            // Calculate the distance between the point and the line
-            double lineLength = Math.Abs((line.To.Y - line.From.Y) * this.X - (line.To.X - line.From.X) * this.Y + line.To.X * line.From.Y - line.To.Y * line.From.X);
-            double denominator = Math.Sqrt(Math.Pow(line.To.Y - line.From.Y, 2) + Math.Pow(line.To.X - line.From.X, 2));
+            // Calculate the distance between the point and the line: the cross product's length over the line's length
+            double dx = line.To.X - line.From.X, dy = line.To.Y - line.From.Y, dz = line.To.Z - line.From.Z;
+            double px = this.X - line.From.X, py = this.Y - line.From.Y, pz = this.Z - line.From.Z;
+            double lineLength = Math.Sqrt(Math.Pow(py * dz - pz * dy, 2) + Math.Pow(pz * dx - px * dz, 2) + Math.Pow(px * dy - py * dx, 2));
+            double denominator = Math.Sqrt(dx * dx + dy * dy + dz * dz);
             double distance = (lineLength) / denominator;
 
 
@@ -168,12 +170,11 @@ namespace MyToolkit
         public double ToSegmentDistance(MyLine segment)
         {
             // Calculate the distance from the point to the line
-            double vertical = Math.Abs((segment.To.Y - segment.From.Y) * this.X - (segment.To.X - segment.From.X) * this.Y + segment.To.X * segment.From.Y - segment.To.Y * segment.From.X);
-            double bottom = Math.Sqrt(Math.Pow(segment.To.Y - segment.From.Y, 2) + Math.Pow(segment.To.X - segment.From.X, 2));
-            double distance_ = vertical / bottom;
+            double distance_ = ToLineDistance(segment);
+            double bottom = segment.From.DistanceTo(segment.To);
 
             // Calculate the parameter t
-            double t = ((this.X - segment.From.X) * (segment.To.X - segment.From.X) + (this.Y - segment.From.Y) * (segment.To.Y - segment.From.Y)) / (bottom * bottom);
+            double t = ((this.X - segment.From.X) * (segment.To.X - segment.From.X) + (this.Y - segment.From.Y) * (segment.To.Y - segment.From.Y) + (this.Z - segment.From.Z) * (segment.To.Z - segment.From.Z)) / (bottom * bottom);
 
             // Check if the parameter t is within the segment range
             if (t >= 0 && t <= 1)
@@ -183,8 +184,8 @@ namespace MyToolkit
             else
             {
                 // Calculate the distance from the point to the starting point and the end point of the segment
-                double distance1 = Math.Sqrt(Math.Pow(this.X - segment.From.X, 2) + Math.Pow(this.Y - segment.From.Y, 2));
-                double distance2 = Math.Sqrt(Math.Pow(this.X - segment.To.X, 2) + Math.Pow(this.Y - segment.To.Y, 2));
+                double distance1 = DistanceTo(segment.From);
+                double distance2 = DistanceTo(segment.To);
 
                 // Return the minimum distance
                 return Math.Min(distance1, distance2);
@@ -198,9 +199,7 @@ namespace MyToolkit
         /// <returns></returns>
         public bool EqualWithinTolerance(MyPoint other, double tolerance)
         {
-            // Only X and Y are compared, and strictly below the tolerance, so points differing
-            // only in Z are equal.
-            if (Math.Abs(this.x - other.x) < tolerance && Math.Abs(this.y - other.y) < tolerance)
+            if (Math.Abs(this.x - other.x) < tolerance && Math.Abs(this.y - other.y) < tolerance && Math.Abs(this.z - other.z) < tolerance)
             {
                 return true;
             }

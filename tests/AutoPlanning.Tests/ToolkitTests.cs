@@ -32,6 +32,13 @@ namespace AutoPlanning.Tests
             rect.Transform(Transform.Rotation(Math.PI / 6, Vector3d.ZAxis, Point3d.Origin));
             Polyline box = Geometry_2D.MiniBoundingBox(rect);
             Assert.Equal(12, AreaMassProperties.Compute(box.ToNurbsCurve()).Area, 3);
+
+            // A triangle whose shortest box lies along its long edge, turned to 30 degrees.
+            var triangle = new Polyline(new[] { new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(3, 1, 0), new Point3d(0, 0, 0) });
+            triangle.Transform(Transform.Rotation(Math.PI / 6, Vector3d.ZAxis, Point3d.Origin));
+            box = Geometry_2D.MiniBoundingBox(triangle);
+            Assert.Equal(10, AreaMassProperties.Compute(box.ToNurbsCurve()).Area, 3);
+            Assert.Equal(5, box.Count);
         }
 
         [Fact]
@@ -61,11 +68,14 @@ namespace AutoPlanning.Tests
         [Fact]
         public void CityIsFoundWithItsCoordinates()
         {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
             Root root = DataProcess.DeserializeJsonFile();
             Assert.Null(DataProcess.GetCity(root, "上海市", "北京"));
             DataProcess.GetLocation("浙江省", "杭州", out double latitude, out double longitude);
             Assert.Equal(30.27, latitude, 6);
             Assert.Equal(120.16, longitude, 6);
+            System.Threading.Thread.CurrentThread.CurrentCulture = culture;
         }
         [Fact]
         public void PolygonsMeetWhenEdgesCrossOrOneHoldsTheOther()
@@ -84,6 +94,21 @@ namespace AutoPlanning.Tests
             Polyline hull = Geometry_2D.GetConcaveHull(points);
             Assert.True(hull.IsClosed);
             Assert.All(hull, p => Assert.Contains(p, points));
+            // Every triangle is within the concavity, so the outline is the convex one.
+            Assert.Equal(6, hull.Count);
+            Assert.Equal(28, Math.Abs(AreaMassProperties.Compute(hull.ToNurbsCurve()).Area), 6);
+        }
+
+        [Fact]
+        public void PointsAndLinesMeasureInThreeDimensions()
+        {
+            var line = new MyLine(new MyPoint(0, 0, 0), new MyPoint(4, 0, 0));
+            line.To = new MyPoint(0, 0, 6);
+            Assert.Equal(3, line.MidPoint.Z);
+            Assert.Equal(0, line.MidPoint.X);
+            Assert.Equal(4, new MyPoint(4, 0, 3).ToSegmentDistance(line));
+            Assert.Equal(5, new MyPoint(3, 0, 10).ToSegmentDistance(line));
+            Assert.False(new MyPoint(1, 1, 0).EqualWithinTolerance(new MyPoint(1, 1, 5), 0.01));
         }
     }
 }

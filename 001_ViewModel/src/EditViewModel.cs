@@ -186,9 +186,9 @@ namespace ViewModel
             ReadRatioData.Execute(null);
             GetDualableComposition.Execute(null);
             UnitSetup.Clear();
-            // "-1" is not numeric in the sense used by the add path, but it does parse as an int,
-            // so a later confirm without reselecting would take the imported branch with -1.
-            Instance.SelectedBuildingTypeTag = "-1";
+            // The type goes back to its first, non-numeric value, so a later confirm without
+            // reselecting does not take the imported branch.
+            Instance.SelectedBuildingTypeTag = "";
             Instance.SelectedProtoypeTag = "-1";
         }
         public void EditBuildingPrototypeButtonClick()
@@ -282,7 +282,7 @@ namespace ViewModel
         private void GetBackWithoutSavingExcute()
         {
             UnitSetup.Clear();
-            Instance.SelectedBuildingTypeTag = "-1";
+            Instance.SelectedBuildingTypeTag = "";
             Instance.SelectedProtoypeTag = "-1";
         }
         #endregion
@@ -563,9 +563,9 @@ namespace ViewModel
             double initF = Instance.StandardFloorHeight;
             double firstF = Instance.BottomFloorHeight;
             // Suggested upper floor count: one bottom floor plus as many standard floors as fit
-            // under the height limit, rounded to the nearest whole. With a limit of 54, bottom 4.5
-            // and standard 3, (54-4.5)/3 = 16.5 becomes 16 (banker's rounding), so max is 17.
-            int max = Convert.ToInt32((maxH - firstF) / initF) + 1;
+            // under the height limit, rounded down. With a limit of 54, bottom 4.5 and standard 3,
+            // (54-4.5)/3 = 16.5 becomes 16, so max is 17.
+            int max = (int)Math.Floor((maxH - firstF) / initF) + 1;
             // Each plot-ratio band sets a minimum floor count. When max is not above that minimum,
             // control falls through to the later checks and can end at (max, max).
             if (area <= 1)

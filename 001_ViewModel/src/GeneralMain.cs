@@ -185,10 +185,9 @@ namespace ViewModel
         /// <returns></returns>
         public bool IncludeInConnector(MainViewModel.Connector connector)
         {
-            // The match depends on order. Tag1 must equal the left unit and Tag2 the right unit,
-            // so a connector stored the other way round does not match.
+            // The match does not depend on order: a connector stored the other way round matches too.
             if (connector.Tag1 == this.LeftUnitTag && connector.Tag2 == this.RightUnitTag) return true;
-            if (connector.Tag2 == this.RightUnitTag && connector.Tag1 == this.LeftUnitTag) return true;
+            if (connector.Tag1 == this.RightUnitTag && connector.Tag2 == this.LeftUnitTag) return true;
             return false;
         }
 
@@ -549,7 +548,8 @@ namespace ViewModel
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Only the floor counts, which Equals compares exactly, so equal data hash alike.
+            return (BottomFloorCount, FloorCount, StandardFloorCount, RefugeFloorCount).GetHashCode();
         }
 
         /// <summary>

@@ -392,6 +392,7 @@ namespace ViewModel
             selectedUnit = 0;
             unitItemVisibility = "Visible";
             UnitRatioList1.Clear();
+            UnitRatioList2.Clear();
             BuildingRatioList.Clear();
             isSMLimited = false;
             smLimit = 100;

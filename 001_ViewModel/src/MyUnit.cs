@@ -299,10 +299,10 @@ namespace ViewModel
                 list1SortedByMove.Add(point + moveVector);
             }
 
-            // Both lists are sorted by X then Y so that the order points were drawn in does not
-            // matter; Z is not part of the sort.
-            List<MyPoint> list1 = other.RealUnitPoints.OrderBy(p => p.X).ThenBy(p => p.Y).ToList();
-            List<MyPoint> list2 = list1SortedByMove.OrderBy(p => p.X).ThenBy(p => p.Y).ToList();
+            // Both lists are sorted by X then Y, rounded to the tolerance below, so that the order
+            // points were drawn in and rounding noise do not matter; Z is not part of the sort.
+            List<MyPoint> list1 = other.RealUnitPoints.OrderBy(p => Math.Round(p.X, 2)).ThenBy(p => Math.Round(p.Y, 2)).ToList();
+            List<MyPoint> list2 = list1SortedByMove.OrderBy(p => Math.Round(p.X, 2)).ThenBy(p => Math.Round(p.Y, 2)).ToList();
             var tolerance = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
             // This fixed value replaces the document tolerance read above it.
             tolerance = 0.01;
@@ -399,9 +399,14 @@ namespace ViewModel
         public void SetUnitPlane(MyPlane plane)
         {
             this.UnitPlane = new MyPlane(plane);
-            // The building offset is taken again from the new origin, but UnitBaseOffsetVector
-            // stays the same, so the outline moves with the plane.
-            this.BuildingBaseOffsetVector = this.UnitPlane.Origin - this.BaseBuildingPlane.Origin;
+            // The building offset is taken again from the new origin, along the building plane's
+            // axes as SetUnitPlane() reads it, but UnitBaseOffsetVector stays the same, so the
+            // outline moves with the plane.
+            MyVector offset = this.UnitPlane.Origin - this.BaseBuildingPlane.Origin;
+            MyVector x = this.BaseBuildingPlane.XAxis, y = this.BaseBuildingPlane.YAxis, z = this.BaseBuildingPlane.ZAxis;
+            this.BuildingBaseOffsetVector = new MyVector(offset.DeltaX * x.DeltaX + offset.DeltaY * x.DeltaY + offset.DeltaZ * x.DeltaZ,
+                offset.DeltaX * y.DeltaX + offset.DeltaY * y.DeltaY + offset.DeltaZ * y.DeltaZ,
+                offset.DeltaX * z.DeltaX + offset.DeltaY * z.DeltaY + offset.DeltaZ * z.DeltaZ);
             this.DrawUnitProfile();
         }
 
@@ -449,7 +454,12 @@ namespace ViewModel
                 this.MutateTag = MutationTag.Mirror;
             else
                 this.MutateTag = MutationTag.Original;
+            // The unit keeps its own axes; only its origin follows the building offset.
+            MyPlane unitAxes = this.UnitPlane;
             this.SetUnitPlane();
+            this.UnitPlane = new MyPlane(this.UnitPlane.Origin, unitAxes.XAxis, unitAxes.YAxis, unitAxes.ZAxis);
+            foreach (var room in this.Rooms)
+                room.SetBaseUnitPlane(this.UnitPlane);
             this.DrawUnitProfile();
         }
 

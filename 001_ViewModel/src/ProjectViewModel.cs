@@ -92,8 +92,11 @@ namespace ViewModel
             {
                 if (projectDataList != value)
                 {
+                    projectDataList.CollectionChanged -= OnProjectDataListChanged;
                     projectDataList = value;
+                    projectDataList.CollectionChanged += OnProjectDataListChanged;
                     OnPropertyChanged(nameof(ProjectDataList));
+                    FilterProjects();
                 }
             }
         }
@@ -121,8 +124,8 @@ namespace ViewModel
 
             SearchProjectCommand = new RelayCommand(ExecuteSearch);
 
-            // This subscription is attached to the collection created here. A collection assigned
-            // later through the setter is not subscribed by this constructor.
+            // This subscription is attached to the collection created here; the setter moves it
+            // to a collection assigned later.
             ProjectDataList.CollectionChanged += OnProjectDataListChanged;
         }
 

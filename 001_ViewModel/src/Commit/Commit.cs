@@ -55,7 +55,7 @@ namespace ViewModel.Commit
 
         /// <summary>
         /// Walks parent links starting from this commit, so the output holds this entry and its
-        /// ancestors, newest first.
+        /// ancestors, newest first. This entry is written as the last one, with no child.
         /// </summary>
         public string Serialize()
         {
@@ -68,7 +68,7 @@ namespace ViewModel.Commit
                     Id = current.Id,
                     Content = current.Content,
                     ParentId = current.ParentCommit?.Id,
-                    ChildId = current.ChildCommit?.Id
+                    ChildId = current == this ? null : current.ChildCommit?.Id
                 });
                 current = current.ParentCommit;
             }
@@ -81,8 +81,7 @@ namespace ViewModel.Commit
             // Duplicate ids make ToDictionary throw.
             var commitDictionary = commits.ToDictionary(c => c.Id, c => new Commit(c.Id, c.Content));
 
-            // Every ParentId or ChildId written in the JSON must belong to an entry in the same
-            // list, or the dictionary lookup throws KeyNotFoundException.
+            // Every ParentId or ChildId written in the JSON belongs to an entry in the same list.
             foreach (var commitDto in commits)
             {
                 if (commitDto.ParentId.HasValue)

@@ -118,7 +118,7 @@ namespace ViewModel.UserInfo
             get => passwordBoxVisibility;
             set
             {
-                if (passwordTextBoxVisibility != value)
+                if (passwordBoxVisibility != value)
                 {
                     passwordBoxVisibility = value;
                     OnPropertyChanged(nameof(PasswordBoxVisibility));

@@ -81,6 +81,7 @@ namespace AutoSitePlan
                     doc.Layers.Add(layer);
                 layer = doc.Layers.First(x => x.Name == "Buildings");
                 layer.Color = Color.White;
+                doc.Layers.Modify(layer, layer.Index, true);
 
 
                 foreach (Building b in PlaneObjectManager.Buildings)
@@ -237,6 +238,7 @@ namespace AutoSitePlan
                     doc.Layers.Add(layer);
                 layer = doc.Layers.First(x => x.Name == "Path");
                 layer.Color = Color.Gray;
+                doc.Layers.Modify(layer, layer.Index, true);
 
                 for (int i = 0; i < po.PathBreps.Length; i++)
                 {
@@ -372,6 +374,7 @@ namespace AutoSitePlan
             layer = doc.Layers.First(x => x.Name == "方案" + (maxNumber + 1).ToString());
 
             layer.Color = Color.Black;
+            doc.Layers.Modify(layer, layer.Index, true);
             ObjectAttributes attr = new ObjectAttributes();
             attr.ColorSource = ObjectColorSource.ColorFromLayer;
             attr.LayerIndex = layer.Index;

@@ -16,7 +16,9 @@ namespace AutoSitePlan
             base.CalculateBoundingBox(e);
             foreach (var rec in Rectangles)
             {
-                e.IncludeBoundingBox(rec.GetBoundingBox(false));
+                // The box reaches the top of the 100 unit extrusion drawn below.
+                var box = rec.GetBoundingBox(false);
+                e.IncludeBoundingBox(new BoundingBox(box.Min, box.Max + 100 * Vector3d.ZAxis));
             }
         }
         protected override void DrawForeground(DrawEventArgs e)

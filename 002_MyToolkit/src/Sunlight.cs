@@ -6,8 +6,8 @@ namespace MyToolkit
 {
     /// <summary>
     /// Sun directions for the sunlight analysis: on the reference day, over its effective hours
-    /// in true solar time, one direction for each half hour (at its middle), from a point on the
-    /// ground towards the sun. X is east, Y north and Z up.
+    /// in true solar time, one direction for each half hour (at its middle), from the sun towards
+    /// a point on the ground. X is east, Y north and Z up.
     /// </summary>
     public class Sunlight
     {
@@ -26,7 +26,8 @@ namespace MyToolkit
         private const double StandardMeridian = 120.0;
 
         /// <summary>
-        /// The light directions of the reference day at the city's position. offsetAngle is how
+        /// The light directions of the reference day at the city's position, each pointing from the
+        /// sun to the ground, as the sunlight checks read them. offsetAngle is how
         /// far the city lies east of the standard meridian, in degrees (15 degrees an hour), so
         /// a true solar hour falls offsetAngle / 15 hours before the same clock hour.
         /// </summary>
@@ -48,7 +49,7 @@ namespace MyToolkit
                 double east = -Math.Cos(declination) * Math.Sin(omega);
                 double north = Math.Sin(declination) * Math.Cos(phi) - Math.Cos(declination) * Math.Sin(phi) * Math.Cos(omega);
                 double up = Math.Sin(declination) * Math.Sin(phi) + Math.Cos(declination) * Math.Cos(phi) * Math.Cos(omega);
-                var light = new Vector3d(east, north, up);
+                var light = new Vector3d(-east, -north, -up);
                 light.Unitize();
                 lights.Add(light);
             }

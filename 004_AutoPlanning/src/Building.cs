@@ -335,14 +335,15 @@ namespace AutoPlanning
                 {
                     throw new InvalidOperationException("No usable BuildingProfile found");
                 }
-                // 如果第一个板块没有日照检测上下限
-                if (prototypes[0].BuildingProfile.SunCalBounds.Count == 0)
+                // 如果两个板块都没有日照检测上下限
+                if (prototypes[0].BuildingProfile.SunCalBounds.Count == 0 &&
+                    prototypes[1].BuildingProfile.SunCalBounds.Count == 0)
                 {
                     List<Point3d> samplePts = DefaultPlanarSunCalSamplePoints(prototypes[0]);
                     GetSunCalSampleForAllFloors(prototypes[0], samplePts);
                 }
-                // 如果第二个板块没有日照检测上下限
-                if (prototypes[1].BuildingProfile.SunCalBounds.Count == 0)
+                if (prototypes[0].BuildingProfile.SunCalBounds.Count == 0 &&
+                    prototypes[1].BuildingProfile.SunCalBounds.Count == 0)
                 {
                     List<Point3d> samplePts = DefaultPlanarSunCalSamplePoints(prototypes[1]);
                     GetSunCalSampleForAllFloors(prototypes[1], samplePts);

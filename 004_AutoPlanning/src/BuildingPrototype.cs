@@ -127,7 +127,7 @@ namespace AutoPlanning
             BoundingBox bbox = this.BuildingProfile.RealProfile.BoundingBox;
             Point3d bcorner = bbox.Corner(true, true, true);  //world bottom
             Point3d lcorner = bbox.Corner(false, true, true);  //world bottom
-            Point3d dcorner = bbox.Corner(false, false, true);  //world bottom
+            Point3d dcorner = bbox.Corner(true, false, true);  //world bottom
             this.BuildingProfile.Length = bcorner.DistanceTo(lcorner);
             this.BuildingProfile.Depth = bcorner.DistanceTo(dcorner);
 
@@ -214,8 +214,9 @@ namespace AutoPlanning
             this.BuildingProfile = new BuildingProfile(buildingPrototype.BuildingProfile);
             foreach (var u in buildingPrototype.UnitsOneFloor)
             {
-                new MyUnit(u).SetBaseBuildingPlane(new MyPlane(this.BuildingProfile.Plane));
-                this.UnitsOneFloor.Add(new MyUnit(u));
+                var unit = new MyUnit(u);
+                unit.SetBaseBuildingPlane(new MyPlane(this.BuildingProfile.Plane));
+                this.UnitsOneFloor.Add(unit);
             }
             if (buildingPrototype.LeftInterfaceUnit != null)
             {

@@ -89,8 +89,8 @@ namespace AutoPlanning
         }
 
         /// <summary>
-        /// Only meshes and loose breps widen the view bounds; building breps, curves and text can
-        /// be clipped if they lie outside them.
+        /// Meshes, loose breps, building breps and their clearances widen the view bounds; curves
+        /// and text can be clipped if they lie outside them.
         /// </summary>
         protected override void CalculateBoundingBox(CalculateBoundingBoxEventArgs e)
         {
@@ -102,6 +102,13 @@ namespace AutoPlanning
             foreach (Brep brep in Breps)
             {
                 e.IncludeBoundingBox(brep.GetBoundingBox(false));
+            }
+            foreach (Building building in Buildings)
+            {
+                foreach (Brep brep in building.BuildingRealBreps)
+                    e.IncludeBoundingBox(brep.GetBoundingBox(false));
+                Curve clearance = building.IsHighrise ? building.HighriseClearance : building.MultistoryClearance;
+                e.IncludeBoundingBox(clearance.GetBoundingBox(false));
             }
         }
 

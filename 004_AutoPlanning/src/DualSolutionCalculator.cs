@@ -352,8 +352,8 @@ namespace AutoPlanning
             {
                 combinations.Add(kv.Key);
             }
-            // Max throws if every count was zero, because the dictionary is then empty.
-            var maxValue = initialCounts.Values.Max();
+            // Every count may have been zero, leaving the dictionary empty.
+            var maxValue = initialCounts.Values.DefaultIfEmpty(0).Max();
             var start = initialCounts.Keys.Count + 2;
 
             var solutionList = new List<Dictionary<string, int>>[start - 2];

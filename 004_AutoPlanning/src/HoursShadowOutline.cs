@@ -24,8 +24,7 @@ namespace AutoPlanning
 
             foreach (var item in tempSunlights)
             {
-                item.Reverse();
-                lights.Add(item);
+                lights.Add(-item);
             }
 
             // Each building becomes a capped prism from its bounding profile up to its height,
@@ -212,8 +211,7 @@ namespace AutoPlanning
 
             foreach (var item in tempSunlights)
             {
-                item.Reverse();
-                lights.Add(item);
+                lights.Add(-item);
             }
             // Two samples per hour, so 16 samples give 8 sun hours.
             int sunLightHours = lights.Count / 2;

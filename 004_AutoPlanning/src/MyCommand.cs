@@ -841,8 +841,9 @@ namespace AutoPlanning
             go.SetCommandPrompt("输入场地红线");
             go.GeometryFilter = ObjectType.Curve;
             // Zero as the maximum allows any number of picks. Only the first is used as the red
-            // line.
-            go.GetMultiple(1, 0);
+            // line; a cancelled pick changes nothing.
+            if (go.GetMultiple(1, 0) != GetResult.Object)
+                return;
             var curve = go.Object(0).Curve();
             try
             {
@@ -973,7 +974,8 @@ namespace AutoPlanning
             go.EnablePreSelect(false, true);
             go.SetCommandPrompt("输入场地多层退界线");
             go.GeometryFilter = ObjectType.Curve;
-            go.GetMultiple(1, 0);
+            if (go.GetMultiple(1, 0) != GetResult.Object)
+                return;
             var curve = go.Object(0).Curve();
             try
             {
@@ -998,7 +1000,8 @@ namespace AutoPlanning
             go.EnablePreSelect(false, true);
             go.SetCommandPrompt("输入场地高层退界线");
             go.GeometryFilter = ObjectType.Curve;
-            go.GetMultiple(1, 0);
+            if (go.GetMultiple(1, 0) != GetResult.Object)
+                return;
             var curve = go.Object(0).Curve();
             try
             {
@@ -1283,7 +1286,8 @@ namespace AutoPlanning
             go.EnablePreSelect(false, true);
             go.SetCommandPrompt("输入景观面控制线（optional）");
             go.GeometryFilter = ObjectType.Curve;
-            go.GetMultiple(1, 0);
+            if (go.GetMultiple(1, 0) != GetResult.Object)
+                return;
             var objectRef = go.Object(0);
             var id = objectRef.ObjectId;
             MySiteManager.Instance.ViewCurveList.Add(new ReferencedCurve(id));

@@ -121,12 +121,11 @@ namespace AutoPlanning
             ID = id;
             IsOriginal = original;
             IsModified = modified;
-            // Setting IsActive here calls On while Display and MouseCallback are still null, so
-            // only false is expected from this path before display setup.
-            IsActive = active;
             IsValid = true;
             SunshineUptoDate = sunshineUptoDate;
             DisplayInitialize(false);
+            // Set after the display setup, since On needs Display and MouseCallback.
+            IsActive = active;
             if (preview != null)
                 MonoPreview = preview;
             else
@@ -518,8 +517,10 @@ namespace AutoPlanning
             CalTotalFitness();
             UpdateAnnotation();
             UpdateComment();
-            // The sunshine mesh is recomputed only while it is shown. Otherwise it is left to the
-            // next display request.
+            // A user edit moves buildings, so the sunshine colouring is stale. The mesh is
+            // recomputed only while it is shown. Otherwise it is left to the next display request.
+            if (modify)
+                SunshineUptoDate = false;
             if (Display.ShowMeshes)
             {
                 UpdateSunshineMeshDisplay();
@@ -975,7 +976,7 @@ namespace AutoPlanning
             var param = Transform.Scale(boundingBox.Center, 2);
             boundingBox.Transform(param);
             var item = boundingBox.Corner(true, true, true);
-            var item1 = boundingBox.Corner(true, true, false);
+            var item1 = boundingBox.Corner(false, false, false);
             new Line(item, item1).ToNurbsCurve();
 
             HelpingGeoLayerID = MyCommand.BakeID();
@@ -983,6 +984,7 @@ namespace AutoPlanning
             // same name to find and unlock the layer before deleting it.
             var layerName = HelpingGeoLayerID + "(from AutoPlanning,don't touch)";
             var layer = doc.Layers.FindName(layerName, RhinoMath.UnsetIntIndex);
+            int layerIndex = layer?.Index ?? RhinoMath.UnsetIntIndex;
             if (layer == null)
             {
                 var display = new Layer
@@ -991,13 +993,13 @@ namespace AutoPlanning
                     IsLocked = true
                 };
                 layer = display;
-                doc.Layers.Add(layer);
+                layerIndex = doc.Layers.Add(layer);
             }
 
             DisplayHelpingGeoIds.Add(doc.Objects.AddPoint(item,
-                new ObjectAttributes { LayerIndex = layer.Index }));
+                new ObjectAttributes { LayerIndex = layerIndex }));
             DisplayHelpingGeoIds.Add(doc.Objects.AddPoint(item1,
-                new ObjectAttributes { LayerIndex = layer.Index }));
+                new ObjectAttributes { LayerIndex = layerIndex }));
 
             RhinoDoc.ActiveDoc.Views.Redraw();
         }

@@ -113,8 +113,8 @@ namespace AutoPlanning
         }
 
         /// <summary>
-        /// A sample fails when its longest run of consecutive unobstructed sun vectors is shorter
-        /// than 2; with no obstacles nothing is counted as failing.
+        /// A sample fails when its longest run of consecutive unobstructed sun vectors, two an hour,
+        /// is shorter than the standard hours; with no obstacles nothing is counted as failing.
         /// </summary>
         void AnalyzeLight()
         {
@@ -153,7 +153,7 @@ namespace AutoPlanning
                     }
 
 
-                    if (longestHours < 2)
+                    if (longestHours < hours * 2)
                     {
                         LightStatus[0] += 1;
                     }
@@ -411,7 +411,7 @@ namespace AutoPlanning
             CoverageRatio = Math.Round(CoverageArea / SiteArea, 2);
 
             // 建筑数量
-            BuildingNumTotal = buildings.Count;
+            BuildingNumTotal = buildings?.Count ?? 0;
 
             // 评分
             Score = 0.6;
@@ -422,7 +422,7 @@ namespace AutoPlanning
 
             // Buildings are grouped by template tag; each group yields one BuildingStatics row and
             // one pie slice.
-            var typeGroup = generation.Buildings
+            var typeGroup = (buildings ?? new List<Building>())
                                 .GroupBy(building => building.Template.Tag)
                                 .Select(g => g.ToList())
                                 .ToList();

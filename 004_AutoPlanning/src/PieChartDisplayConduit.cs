@@ -59,7 +59,8 @@ namespace AutoPlanning
         {
             base.PostDrawObjects(e);
             List<DisplayMaterial> materials = new List<DisplayMaterial>();
-            // Six fixed slice colours; slice i and dot i share colour i.
+            // Six fixed slice colours; slice i and dot i share colour i % 6, so the colours repeat
+            // past six slices.
             for (int i =0; i < 6; i++)
             {
                 DisplayMaterial material = new DisplayMaterial();
@@ -93,9 +94,7 @@ namespace AutoPlanning
                 for (int i = 0;i < _geos.Count; i++)
                 {
                     Brep geo = _geos[i];
-                    // Indexed by slice number, so more than six slices or dots throws an
-                    // out-of-range error.
-                    e.Display.DrawBrepShaded(geo, materials[i]);
+                    e.Display.DrawBrepShaded(geo, materials[i % materials.Count]);
                 }
             }
             if (ShowDots)
@@ -103,7 +102,7 @@ namespace AutoPlanning
                 for (int i = 0; i < _dots.Count; i++)
                 {
                     Brep dot = _dots[i];
-                    e.Display.DrawBrepShaded(dot,materials[i]);
+                    e.Display.DrawBrepShaded(dot,materials[i % materials.Count]);
                 }
             }
             if ( ShowBack )

@@ -33,7 +33,7 @@ namespace AutoPlanning
             {
                 Point3d centroid = areaMassProperties.Centroid;
                 Point3d[] intersectionPoints = new Point3d[partition];//存放交点
-                double[] values = new double[partition];//用于存放每个交点到中心点的距离
+                double[] values = Enumerable.Repeat(double.MaxValue, partition).ToArray();//用于存放每个交点到中心点的距离
                 for (int i = 0; i < partition; i++)
                 {
                     // A ray of 1e10 units works as an infinite half-line for any site.
@@ -42,8 +42,7 @@ namespace AutoPlanning
                     Line currentRay = new Line(centroid, new Point3d(centroid.X + n * Math.Cos(i * angle), centroid.Y + n * Math.Sin(i * angle), centroid.Z));
                     //获取交点
                     CurveIntersections curveIntersections = Intersection.CurveCurve(currentRay.ToNurbsCurve(), curve, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
-                    // Rays that miss leave a distance of 0, so the minimum can pick a missed ray
-                    // whose point is the origin.
+                    // Rays that miss keep the largest distance, so the minimum never picks them.
                     if (curveIntersections.Count > 0)
                     {
                         Point3d intersectionPt = curveIntersections[0].PointA;
@@ -62,13 +61,13 @@ namespace AutoPlanning
                 Vector3d targetAngle = Vector3d.XAxis;//判断朝向
                 double angle1 = Sunlight.VectorVectorAngle(shortAxis, targetAngle);
                 double angle2 = Sunlight.VectorVectorAngle(shortAxis, -targetAngle);
-                // angleMin and compareAngle are built from the same two values, so this swap never
-                // happens.
+                // The axes are swapped when the short axis lies nearer world X than the long one,
+                // so the long axis is the one nearer X.
                 double angleMin = new List<double> { angle1, angle2 }.Min();
                 double angle3 = Sunlight.VectorVectorAngle(longAxis, targetAngle);
                 double angle4 = Sunlight.VectorVectorAngle(longAxis, -targetAngle);
-                double compareAngle = new List<double> { angle1, angle2 }.Min();
-                if (angleMin > compareAngle)
+                double compareAngle = new List<double> { angle3, angle4 }.Min();
+                if (angleMin < compareAngle)
                 {
                     Vector3d temp = shortAxis;
                     shortAxis = longAxis;
@@ -434,9 +433,9 @@ namespace AutoPlanning
                 var newX = new Vector3d(cosTheta, sinTheta, 0);
                 MyToolkit.Geometry_2D.SortVector(ref newX, "X");
                 var newY = new Vector3d(-newX.Y, newX.X, 0);
-                // When the edge is shorter than the building's Y axis projected on it, the
-                // building is rejected.
-                if (line.Length < Math.Abs(ProjectionLength(newY, line)))
+                // When the edge is shorter than the building's depth along newY projected on it,
+                // the building is rejected.
+                if (line.Length < Math.Abs(ProjectionLength(newY * Pro.Depth, line)))
                 {
                     //若线段长度小于建筑长度，返回false，走不了。否则进行旋转
                     return false;
@@ -556,7 +555,7 @@ namespace AutoPlanning
             int estimateTime = 0;
             // The wait estimate is a count of types, squared or cubed, and only shown to the user.
             int minLevelRange = btypes.Min(b => b.LevelMax - b.LevelMin);
-            int minLevelRangeCount = btypes.FindAll(b => b.LevelMax - b.LevelMin >= minLevelRange).Count;
+            int minLevelRangeCount = btypes.FindAll(b => b.LevelMax - b.LevelMin == minLevelRange).Count;
             if (btypeNum < 3)
             {
                 estimateTime = btypeNum;
@@ -807,7 +806,8 @@ namespace AutoPlanning
             }
             for (int i = 0; i < flatBuildingList.Count; i++)
             {
-                bool success = true;
+                // An empty grid places nothing.
+                bool success = false;
                 for (int j = 0; j < grid.Count; j++)
                 {
                     success = true;

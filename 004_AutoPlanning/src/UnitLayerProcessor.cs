@@ -83,6 +83,7 @@ public class UnitLayerProcessor
             Message = ex3.Message;
             throw ex3;
         }
+        ProcessSuccess = true;
     }
 
     private void ProcessFullArea()

@@ -18,6 +18,7 @@ namespace AutoPlanning.Tests
             ClearanceSettingManager clearance = ClearanceSettingManager.Instance;
             Assert.Equal(3, clearance.MultistorySetbackDistance);
             Assert.Equal(13, clearance.DistanceBetweenHighriseBuildings);
+            Assert.Equal(100, clearance.SuperhighriseBuildingHeightThreshold);
             Assert.Equal((8, 5), clearance.MidHeightWidthLimit);
 
             SunlightManager sun = SunlightManager.Instance;

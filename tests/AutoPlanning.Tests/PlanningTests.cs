@@ -48,6 +48,11 @@ namespace AutoPlanning.Tests
             Assert.Equal(2, shaft.Area, 6);
             Assert.All(shaft.Profile, p => Assert.InRange(p.X, -14, -12));
             Assert.Equal(new Vector3d(-12, 2, 0), shaft.BuildingBaseOffsetVector);
+            Assert.Equal(shaft.Profile.ToArray(), new Airshaft(shaft).Profile.ToArray());
+
+            // An outline that is not closed has no area.
+            var open = new Polyline(Rectangle(12, 2, 14, 3).Take(4));
+            Assert.Equal(0, new Airshaft(open, new Vector3d(12, 2, 0)).Area);
         }
 
         [Fact]
@@ -97,7 +102,7 @@ namespace AutoPlanning.Tests
         }
 
         [Fact]
-        public void SiteAxesFollowTheLongSide()
+        public void SiteAxesFollowTheSideNearerEastWest()
         {
             var site = Rectangle(0, 0, 40, 10);
             site.Transform(Transform.Rotation(Math.PI / 6, Vector3d.ZAxis, Point3d.Origin));
@@ -105,6 +110,55 @@ namespace AutoPlanning.Tests
             Assert.True(Math.Abs(Vector3d.VectorAngle(longAxis, new Vector3d(Math.Cos(Math.PI / 6), Math.Sin(Math.PI / 6), 0))) < 0.2);
             Assert.True(shortAxis.Y > 0 && Math.Abs(shortAxis * longAxis) < 0.2);
             Assert.Equal(new List<int> { 0, 0, 0 }, Solver.PickAngleRange(9));
+
+            // Turned to 60 degrees, the short side is the one nearer world X.
+            site.Transform(Transform.Rotation(Math.PI / 6, Vector3d.ZAxis, Point3d.Origin));
+            Solver.CurveAxisDirection(site.ToNurbsCurve(), out shortAxis, out longAxis);
+            Assert.True(Math.Abs(Vector3d.VectorAngle(longAxis, new Vector3d(Math.Cos(Math.PI / 6), -Math.Sin(Math.PI / 6), 0))) < 0.2);
+
+            // A U-shaped site open to the north: its centroid lies in the notch, where rays north miss.
+            var u = new Polyline(new[] { new Point3d(0, 0, 0), new Point3d(30, 0, 0), new Point3d(30, 30, 0), new Point3d(20, 30, 0), new Point3d(20, 10, 0), new Point3d(10, 10, 0), new Point3d(10, 30, 0), new Point3d(0, 30, 0), new Point3d(0, 0, 0) });
+            u.Transform(Transform.Translation(new Vector3d(1000, 1000, 0)));
+            Solver.CurveAxisDirection(u.ToNurbsCurve(), out shortAxis, out longAxis);
+            Assert.Equal(1, longAxis.X, 6);
+            Assert.Equal(1, shortAxis.Y, 6);
+        }
+
+        [Fact]
+        public void CancelledPicksLeaveTheSiteAsItWas()
+        {
+            Rhino.RhinoDoc.ActiveDoc.Objects.UnselectAll();
+            MyCommand.GetRedLine();
+            MyCommand.GetMultiSetback();
+            MyCommand.GetHighriseSetback();
+            MyCommand.GetViewCurve();
+            Assert.Null(MySiteManager.Instance.MysiteObj.SiteRedline);
+        }
+
+        [Fact]
+        public void PlaneWrittenAsJsonReadsBack()
+        {
+            var converter = (JsonConverter)Activator.CreateInstance(typeof(Reader).Assembly.GetType("AutoPlanning.JConverter.PlaneConverter"), true);
+            var plane = new Plane(new Point3d(1, 2, 3), Vector3d.YAxis, -Vector3d.XAxis);
+            Plane back = JsonConvert.DeserializeObject<Plane>(JsonConvert.SerializeObject(plane, converter), converter);
+            Assert.Equal(plane.Origin, back.Origin);
+            Assert.Equal(plane.XAxis, back.XAxis);
+            Assert.Equal(plane.YAxis, back.YAxis);
+        }
+
+        [Fact]
+        public void PieChartHoleIsItsFractionOfThePie()
+        {
+            Assembly planning = typeof(Reader).Assembly;
+            Type dataType = planning.GetType("AutoPlanning.PieChart.PieData");
+            var datas = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(dataType));
+            for (int i = 0; i < 5; i++)
+                datas.Add(Activator.CreateInstance(dataType, "户型" + i, 10));
+            object chart = Activator.CreateInstance(planning.GetType("AutoPlanning.PieChart.PieChartBitmap"), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { datas }, null);
+            var bitmap = (System.Drawing.Bitmap)chart.GetType().GetProperty("Bitmap").GetValue(chart);
+            // The hole is 0.3 of the 280 px pie, so halfway out from the centre is still pie.
+            Assert.Equal(System.Drawing.Color.White.ToArgb(), bitmap.GetPixel(150, 150).ToArgb());
+            Assert.NotEqual(System.Drawing.Color.White.ToArgb(), bitmap.GetPixel(150 + 70, 150).ToArgb());
         }
         [Fact]
         public void OutlinesAreWrittenAsClosedPolylinesOfADxfFile()

@@ -48,11 +48,12 @@ namespace AutoPlanning.Tests
             // Eight effective hours, a direction for each half hour.
             Assert.Equal(16, lights.Count);
             Assert.Equal(121.47 - 120.0, offsetAngle, 6);
+            // Light falls from the sun: north at noon, west in the morning, east in the afternoon.
             Vector3d noon = lights[7] + lights[8];
-            Assert.True(noon.Y < 0 && Math.Abs(noon.X) < 1e-9);
-            double altitude = Math.Asin(lights[7].Z) * 180 / Math.PI;
+            Assert.True(noon.Y > 0 && Math.Abs(noon.X) < 1e-9);
+            double altitude = Math.Asin(-lights[7].Z) * 180 / Math.PI;
             Assert.InRange(altitude, 30, 40);
-            Assert.True(lights[0].X > 0 && lights[15].X < 0);
+            Assert.True(lights[0].X < 0 && lights[15].X > 0);
         }
 
         [Fact]

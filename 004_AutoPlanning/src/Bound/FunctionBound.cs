@@ -68,14 +68,15 @@ namespace AutoPlanning.Bound
         public FunctionBound(FunctionBound airshaft)
         {
             ID = airshaft.ID;
-            // Copies the source's original polyline, not its current ProfileVectors, so a mirror
-            // already applied to the source is not carried into the copy.
             tempProfile = new Polyline(airshaft.tempProfile);
             BaseOffsetVector = new Vector3d(airshaft.BaseOffsetVector);
             BuildingBaseOffsetVector = new Vector3d(airshaft.BuildingBaseOffsetVector);
             BaseBuildingPlane = new Plane(airshaft.BaseBuildingPlane);
             SetBasePlane();
             Initialize();
+            // The source's current edges carry any mirror already applied to it, as its offset does.
+            ProfileVectors = new List<Vector3d>(airshaft.ProfileVectors);
+            DrawProfile();
         }
 
         public Vector3d BaseOffsetVector { get; private set; }
@@ -117,9 +118,9 @@ namespace AutoPlanning.Bound
         void SetBasePlane(Plane plane)
         {
             BasePlane = new Plane(plane);
-            // Stores the offset as a world vector, not in building-plane coordinates as
-            // SetBasePlane() reads it; the two agree only when the building plane is axis-aligned.
-            BuildingBaseOffsetVector = BasePlane.Origin - BaseBuildingPlane.Origin;
+            // Stores the offset in building-plane coordinates, as SetBasePlane() reads it.
+            Vector3d offset = BasePlane.Origin - BaseBuildingPlane.Origin;
+            BuildingBaseOffsetVector = new Vector3d(offset * BaseBuildingPlane.XAxis, offset * BaseBuildingPlane.YAxis, offset * BaseBuildingPlane.ZAxis);
             DrawProfile();
         }
 
@@ -197,8 +198,8 @@ namespace AutoPlanning.Bound
             // compute the area of the profile
             AreaMassProperties areaMp = AreaMassProperties.Compute(Profile.ToNurbsCurve());
             // Area is only valid for a closed, planar profile; an open polyline gives no area
-            // properties.
-            Area = areaMp.Area;
+            // properties, and the area is then 0.
+            Area = areaMp?.Area ?? 0;
         }
     }
 

@@ -464,11 +464,11 @@ namespace AutoPlanning.DisplayConduit
 
             for (var i = 0; i < dash.Length; i++)
             {
-                if (i % 2 == 0)
+                // The wrap-around joins a closed curve's last even point back to the first; an
+                // open curve's last point starts no dash.
+                if (i % 2 == 0 && (curve.IsClosed || i + 1 < dash.Length))
                 {
                     var p1 = dash[i];
-                    // The wrap-around means a closed curve's last even point joins back to the
-                    // first.
                     var p2 = dash[(i + 1) % dash.Length];
                     e.Display.DrawCurve(new Line(p1, p2).ToNurbsCurve(), color, thickness);
                 }

@@ -72,8 +72,8 @@ namespace AutoPlanning.DisplayConduit
         {
             base.PostDrawObjects(e);
 
-            // Six fixed slice colours; slice i and dot i share brushList[i], so more than six
-            // slices or dots go past the list.
+            // Six fixed slice colours; slice i and dot i share brushList[i % 6], so the colours
+            // repeat past six slices or dots.
             List<DisplayMaterial> brushList = new List<DisplayMaterial>();
 
             for(int i = 0; i < 6; i++)
@@ -112,7 +112,7 @@ namespace AutoPlanning.DisplayConduit
                 for(int i=0; i< _geos.Count; i++)
                 {
                     Brep geo = _geos[i];
-                    e.Display.DrawBrepShaded(geo, brushList[i]);
+                    e.Display.DrawBrepShaded(geo, brushList[i % brushList.Count]);
                 }
             }
 
@@ -121,7 +121,7 @@ namespace AutoPlanning.DisplayConduit
                 for (int i = 0; i < _dots.Count; i++)
                 {
                     Brep dot = _dots[i];
-                    e.Display.DrawBrepShaded(dot, brushList[i]);
+                    e.Display.DrawBrepShaded(dot, brushList[i % brushList.Count]);
                 }
             }
 

@@ -27,10 +27,10 @@ namespace AutoPlanning.JConverter
             if (Origin == null || xAxis == null || yAxis == null || zAxis == null)
                 throw new JsonSerializationException();
 
-            // Relies on the token being convertible to the RhinoCommon struct type.
-            Point3d origin = Origin.Value<Point3d>();
-            Vector3d x = xAxis.Value<Vector3d>();
-            Vector3d y = yAxis.Value<Vector3d>();
+            // Each part was written as an object by WriteJson and is read back the same way.
+            Point3d origin = Origin.ToObject<Point3d>(serializer);
+            Vector3d x = xAxis.ToObject<Vector3d>(serializer);
+            Vector3d y = yAxis.ToObject<Vector3d>(serializer);
             return new Plane(origin, x, y);
         }
 

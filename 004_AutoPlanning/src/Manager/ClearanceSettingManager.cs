@@ -77,7 +77,7 @@ namespace AutoPlanning.Manager
         // 消防设定
         public double MultistoryBuildingHeightThreshold { get; set; }
         public double HighriseBuildingHeightThreshold { get; set; }
-        public double SuperHighriseBuildingHeightThreshold { get; set; }
+        public double SuperhighriseBuildingHeightThreshold { get; set; }
         public double DistanceBetweenMultistoryBuildings { get; set; }
         public double DistanceBetweenMultistoryHighriseBuildings { get; set; }
         public double DistanceBetweenHighriseBuildings { get; set; }

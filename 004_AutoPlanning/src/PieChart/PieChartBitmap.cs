@@ -87,10 +87,10 @@ namespace AutoPlanning.PieChart
             // 解析部分
             PrepareForLegend(slices, size.Width, edgePadding, new Point(0, size.Height + 10));
 
-            // Example: 5 slices at 2 per row gives ceiling(2.5) = 3 rows, and 3 * 30 + 25 = 115 px
+            // Example: 5 slices at 2 per row gives ceiling(2.5) = 3 rows, and 3 * 37 + 25 = 136 px
             // of legend height.
             int rowCount = Convert.ToInt16(Math.Ceiling(slices.Count / ((legendCountInEachRow * 1.0))));
-            int lenendSizeY = rowCount * legendHeight + 25; // 图例位置的纵向长度
+            int lenendSizeY = rowCount * (legendHeight + legendPadding) + 25; // 图例位置的纵向长度
 
             // The legend starts 10 px below the square pie area; the bitmap is made taller to fit
             // it.
@@ -121,8 +121,8 @@ namespace AutoPlanning.PieChart
             float total = slices.Sum(s => s.Value);
             float currentAngle = 0;
 
-            Font numFont = new Font("Arial", 25);
-            StringFormat strFormat = new StringFormat();
+            using Font numFont = new Font("Arial", 25);
+            using StringFormat strFormat = new StringFormat();
             strFormat.Alignment = StringAlignment.Center;
             strFormat.LineAlignment = StringAlignment.Center;
 
@@ -132,16 +132,17 @@ namespace AutoPlanning.PieChart
             foreach (var slice in slices)
             {
                 float sweepAngle = slice.Value / total * 360;
-                g.FillPie(new SolidBrush(slice.Color), bounds, currentAngle, sweepAngle);
+                using (var brush = new SolidBrush(slice.Color))
+                    g.FillPie(brush, bounds, currentAngle, sweepAngle);
                 currentAngle += sweepAngle;
             }
 
             // 画甜圈
             if (doughnutSize > 0)
             {
-                // Shrinks the rectangle by half the hole fraction on each side, so 0.3 on 280 px
-                // leaves a hole about 84 px wide in the middle.
-                Rectangle innerBounds = Rectangle.Inflate(bounds, -(int)(bounds.Width * doughnutSize / 2), -(int)(bounds.Height * doughnutSize / 2));
+                // Shrinks the rectangle to the hole fraction of its size, so 0.3 on 280 px leaves a
+                // hole about 84 px wide in the middle.
+                Rectangle innerBounds = Rectangle.Inflate(bounds, -(int)(bounds.Width * (1 - doughnutSize) / 2), -(int)(bounds.Height * (1 - doughnutSize) / 2));
                 g.FillEllipse(Brushes.White, innerBounds);
             }
 
@@ -183,9 +184,9 @@ namespace AutoPlanning.PieChart
             SizeF textMaxSize = new SizeF(0, 0);
             foreach (var slice in slices)
             {
-                // Creates a new 300 by 300 bitmap for every slice only to measure text; these
-                // bitmaps are not disposed.
-                using (Graphics g = Graphics.FromImage(new Bitmap(300, 300)))
+                // Creates a new 300 by 300 bitmap for every slice only to measure text.
+                using (Bitmap measure = new Bitmap(300, 300))
+                using (Graphics g = Graphics.FromImage(measure))
                 {
                     SizeF s = g.MeasureString(slice.Category, legendFont);
 
@@ -226,12 +227,11 @@ namespace AutoPlanning.PieChart
 
                 // 计算图例的X和Y坐标
                 int x = legendStartX + col * legendItemWidth;
-                // Rows are spaced by the height plus the padding, 37 px, while the bitmap allows
-                // only 30 px per row.
+                // Rows are spaced by the height plus the padding, 37 px, as the bitmap allows.
                 int y = startLocation.Y + row * (legendHeight + legendPadding);
 
                 // 绘制颜色圆形矩形
-                Brush brush = new SolidBrush(slices[i].Color);
+                using Brush brush = new SolidBrush(slices[i].Color);
                 g.FillEllipse(brush, x, y, legendSquareSize, legendSquareSize);
 
                 // 绘制文本

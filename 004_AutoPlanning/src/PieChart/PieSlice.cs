@@ -52,7 +52,8 @@ namespace AutoPlanning.PieChart
             foreach (var slice in slices)
             {
                 float sweepAngle = slice.Value / total * 360;
-                g.FillPie(new SolidBrush(slice.Color), bounds, currentAngle, sweepAngle);
+                using (var brush = new SolidBrush(slice.Color))
+                    g.FillPie(brush, bounds, currentAngle, sweepAngle);
                 currentAngle += sweepAngle;
             }
 
@@ -60,7 +61,7 @@ namespace AutoPlanning.PieChart
             {
                 // A white ellipse painted over the centre makes the hole, so this only looks right
                 // on a white background.
-                Rectangle innerBounds = Rectangle.Inflate(bounds, -(int)(bounds.Width * doughnutSize / 2), -(int)(bounds.Height * doughnutSize / 2));
+                Rectangle innerBounds = Rectangle.Inflate(bounds, -(int)(bounds.Width * (1 - doughnutSize) / 2), -(int)(bounds.Height * (1 - doughnutSize) / 2));
                 g.FillEllipse(Brushes.White, innerBounds);
             }
         }

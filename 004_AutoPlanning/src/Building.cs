@@ -649,6 +649,9 @@ namespace AutoPlanning
                     offsetCurves.Add(baseCircle.ToNurbsCurve());
                 }
                 Curve[] boolOut = Curve.CreateBooleanUnion(offsetCurves, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+                // An empty union hands over to the caller's fallback, as a failed hull does.
+                if (boolOut.Length == 0)
+                    throw new OperationCanceledException("Offset Failed! ");
                 Curve output = boolOut[0];
                 foreach(Curve c in boolOut)
                 {
@@ -841,12 +844,12 @@ namespace AutoPlanning
                 }
             }
 
-            // Because yMax and yMin start at 0, only vertices with positive Y can replace the
-            // default indices 0 and 2.
+            // yMax and yMin start below any Y, so the highest vertex on each side replaces the
+            // default indices 0 and 2 wherever the profile lies.
             int idx0 = 0;
             int idx1 = 2;
-            double yMax = 0;
-            double yMin = 0;
+            double yMax = double.MinValue;
+            double yMin = double.MinValue;
 
             foreach (int idx in pt0Idxs)
             {
@@ -1359,7 +1362,8 @@ namespace AutoPlanning
             double dist = 23;
 
             // Near any curve in SiteRedlineSouth, a flipped zone is restored to its unflipped
-            // side.
+            // side, and the north curves are not looked at, so the zone stays put when both are
+            // near.
             foreach (Curve item in ns)
             {
                 item.ClosestPoint(pt, out double t);
@@ -1369,8 +1373,8 @@ namespace AutoPlanning
                     {
                         IsFlippedFireClb = false;
                         FlipFireClbClearance();
-                        return true;
                     }
+                    return true;
                 }
             }
 

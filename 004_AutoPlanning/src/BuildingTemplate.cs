@@ -109,7 +109,7 @@ namespace AutoPlanning
                     BuildingPrototypes.Add(new BuildingPrototype(b, false));
                 }
                 // Assumes the source holds at least one prototype, or indexing throws.
-                Tag = BuildingPrototypes[0].Tag;
+                Tag = BuildingPrototypes[0].Tag ?? "/";
                 TemplateProfile = new BuildingProfile(buildingTemplate.TemplateProfile);
             }
 
@@ -136,7 +136,7 @@ namespace AutoPlanning
             }
             else
             {
-                Tag = BuildingPrototypes[0].Tag;
+                Tag = BuildingPrototypes[0].Tag ?? "/";
             }
             CalArea();
             CalHeight();

@@ -21,8 +21,8 @@ namespace AutoPlanning
         private double maxBuildingHeight;
         public double siteHeight { get; set; }
         public double stiltHeight { get; set; }
-        public double archHeight { get;private set; }
-        public double totalHeight { get;private set; }
+        public double archHeight => CalArchHeight();
+        public double totalHeight => CalTotalHeight();
 
         public Height(int floorCount, double groundFloorHeight, double standardFloorHeight) 
         {
@@ -32,7 +32,7 @@ namespace AutoPlanning
             maxHeight = MySiteManager.Instance.MysiteObj.MaxHeight;
             otherHeight = 0;
             // Runs in the constructor, before any caller can set isAviation or siteHeight, so only
-            // the roof branch is taken here.
+            // the roof branch is taken here; the heights below are worked out when read.
             if (isAviation)
             {
                 otherHeight += siteHeight + coreHeight + craneHeight;
@@ -44,8 +44,6 @@ namespace AutoPlanning
             // Height left for the building itself below the site maximum; for example 100 max
             // minus 0.3 roof gives 99.7.
             maxBuildingHeight = maxHeight - otherHeight;
-            archHeight = CalArchHeight();
-            totalHeight = CalTotalHeight();
         }
 
         public double CalArchHeight() 
@@ -57,9 +55,9 @@ namespace AutoPlanning
 
         public double CalTotalHeight() 
         {
-            // Same as the arch height plus otherHeight; in the roof case the roof height is
-            // counted twice, 31.9+0.3=32.2.
-            return groundFloorHeight + (floorCount - 1) * standardFloorHeight + inOutHeight + stiltHeight + roofHeight + otherHeight;
+            // The arch height, which holds the roof, plus the site, core and crane heights under
+            // aviation control; 31.9 with the defaults.
+            return CalArchHeight() + (isAviation ? siteHeight + coreHeight + craneHeight : 0);
         }
 
         public override string ToString()

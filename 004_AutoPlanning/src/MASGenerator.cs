@@ -118,8 +118,8 @@ namespace AutoPlanning
             // Whichever layout yields more points wins; a tie goes to the staggered layout. Only
             // the first and rest lists are kept, so buildings are placed from those lists and not
             // from the combined list.
-            List<Point3d> samplesFirst = (samplePointsA.Count < samplePointsB.Count) ? samplesFirstA : samplesFirstB;
-            List<Point3d> samplesRest = (samplePointsA.Count < samplePointsB.Count) ? samplesRestA : samplesRestB;
+            List<Point3d> samplesFirst = (samplePointsA.Count > samplePointsB.Count) ? samplesFirstA : samplesFirstB;
+            List<Point3d> samplesRest = (samplePointsA.Count > samplePointsB.Count) ? samplesRestA : samplesRestB;
 
             List<int> sampleFirstIndexes = new List<int>(Enumerable.Range(0, samplesFirst.Count));
             List<int> sampleRestIndexes = new List<int>(Enumerable.Range(0, samplesRest.Count));

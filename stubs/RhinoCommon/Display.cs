@@ -22,6 +22,8 @@ namespace Rhino.Display
     public class DrawEventArgs : EventArgs
     {
         public DisplayPipeline Display { get; } = new DisplayPipeline();
+        /// <summary>The viewport being drawn; this host draws none, so it is the active view's.</summary>
+        public RhinoViewport Viewport => RhinoDoc.ActiveDoc.Views.ActiveView.MainViewport;
     }
 
     public class CalculateBoundingBoxEventArgs : DrawEventArgs
@@ -53,9 +55,10 @@ namespace Rhino.Display
         public double BackTransparency { get; set; }
     }
 
-    public class DisplayBitmap
+    public class DisplayBitmap : IDisposable
     {
         public DisplayBitmap(Bitmap bitmap) { }
+        public void Dispose() { }
     }
 
     public class RhinoViewport

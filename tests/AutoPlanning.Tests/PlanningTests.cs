@@ -136,6 +136,16 @@ namespace AutoPlanning.Tests
         }
 
         [Fact]
+        public void HeightCountsTheRoofOnceAndAviationWhenSet()
+        {
+            var height = new Height(10, 4.5, 3);
+            Assert.Equal(31.9, height.totalHeight, 6);
+            height.isAviation = true;
+            height.siteHeight = 2;
+            Assert.Equal(31.9 + 2 + 5 + 10, height.totalHeight, 6);
+        }
+
+        [Fact]
         public void PlaneWrittenAsJsonReadsBack()
         {
             var converter = (JsonConverter)Activator.CreateInstance(typeof(Reader).Assembly.GetType("AutoPlanning.JConverter.PlaneConverter"), true);

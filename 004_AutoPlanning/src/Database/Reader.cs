@@ -76,7 +76,7 @@ namespace AutoPlanning.Database
         {
             try
             {
-                var connection = new MySqlConnection(DatabaseService.Instance.ConnectionString);
+                using var connection = new MySqlConnection(DatabaseService.Instance.ConnectionString);
                 connection.Open();
 
                 Dictionary<string, object> searchParameters = new Dictionary<string, object>
@@ -165,7 +165,7 @@ namespace AutoPlanning.Database
         {
             Dictionary<string, object> lastCommitTable = new Dictionary<string, object>();
 
-            var connection = new MySqlConnection(DatabaseService.Instance.ConnectionString);
+            using var connection = new MySqlConnection(DatabaseService.Instance.ConnectionString);
             connection.Open();
 
             Dictionary<string, object> searchParameters = new Dictionary<string, object>
@@ -184,7 +184,7 @@ namespace AutoPlanning.Database
             var commitArray = SQLSelectRowsByColumns("global_managers", searchParameters, connection);
 
             // OrderBy plus Last picks the row with the highest commit_id. If no row matches, Last
-            // throws InvalidOperationException before the connection is closed.
+            // throws InvalidOperationException, and the connection is released on the way out.
             lastCommitTable = commitArray.OrderBy(row => Convert.ToInt32(row["commit_id"])).Last();
 
             connection.Close();
@@ -326,7 +326,7 @@ namespace AutoPlanning.Database
         /// </summary>
         public void RatioListReader(int? commitId = null)
         {
-            var connection = new MySqlConnection(DatabaseService.Instance.ConnectionString);
+            using var connection = new MySqlConnection(DatabaseService.Instance.ConnectionString);
             connection.Open();
 
             Dictionary<string, object> lastCommitTable = new Dictionary<string, object>();
@@ -386,7 +386,7 @@ namespace AutoPlanning.Database
         public void BuildingPrototypeReader(int commitId,int? customCommitId = null)
         {
 
-            var connection = new MySqlConnection(DatabaseService.Instance.ConnectionString);
+            using var connection = new MySqlConnection(DatabaseService.Instance.ConnectionString);
             connection.Open();
 
             // Order matters: the "using" and custom readers look up their base prototypes in
@@ -409,7 +409,7 @@ namespace AutoPlanning.Database
         public void SolutionsReader(int commitId)
         {
 
-            var connection = new MySqlConnection(DatabaseService.Instance.ConnectionString);
+            using var connection = new MySqlConnection(DatabaseService.Instance.ConnectionString);
             connection.Open();
 
             CalSolutionsReader(connection,commitId);
@@ -433,7 +433,7 @@ namespace AutoPlanning.Database
 
             };
 
-            var connection = new MySqlConnection(DatabaseService.Instance.ConnectionString);
+            using var connection = new MySqlConnection(DatabaseService.Instance.ConnectionString);
 
             connection.Open();
             var columnArray = SQLSelectRowsByColumns("generation_table", searchParameters, connection);
@@ -450,7 +450,7 @@ namespace AutoPlanning.Database
         /// <param name="datas"></param>
         public void ParseGenerations(List<Dictionary<string, object>> datas)
         {
-            var connection = new MySqlConnection(DatabaseService.Instance.ConnectionString);
+            using var connection = new MySqlConnection(DatabaseService.Instance.ConnectionString);
             connection.Open();
 
             foreach (var data in datas)
@@ -938,7 +938,7 @@ namespace AutoPlanning.Database
             string filePath = bitmapUrl;
 
             // 构建JSON对象
-            string data = $"{{\"filePath\": \"{filePath}\",\"debug\": \"{debug}\"}}";
+            string data = JsonConvert.SerializeObject(new Dictionary<string, string> { { "filePath", filePath }, { "debug", debug.ToString() } });
 
             string json = PostRequest(url, data);
 
@@ -952,12 +952,9 @@ namespace AutoPlanning.Database
                 var base64String = dictionary["bitmap"][0].Split(',').Last();
                 var bytes = Convert.FromBase64String(base64String);
                 // The Bitmap is built from the stream, and GDI+ may keep reading from it after
-                // construction, so disposing the stream here is a constraint to keep in mind if
-                // this changes.
-                using (var memoryStream = new MemoryStream(bytes))
-                {
-                    return new Bitmap(memoryStream);
-                }
+                // construction, so the stream is left open for the bitmap's lifetime.
+                var memoryStream = new MemoryStream(bytes);
+                return new Bitmap(memoryStream);
 
             }
             catch (Exception ex)

@@ -1447,7 +1447,7 @@ namespace AutoPlanning.Database
             bool debug = false;
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(serverAdrress);
-            string content = string.Format(@"{{""filePath"": ""{0}"",""debug"": ""{1}"",""project_info"": ""{2}({3})""}}", generationId, debug, CurrentProjectInfo.Instance.Name, CurrentProjectInfo.Instance.ProjectId);
+            string content = JsonConvert.SerializeObject(new Dictionary<string, string> { { "filePath", generationId }, { "debug", debug.ToString() }, { "project_info", $"{CurrentProjectInfo.Instance.Name}({CurrentProjectInfo.Instance.ProjectId})" } });
             byte[] bytes = Encoding.UTF8.GetBytes(content);
 
             request.Method = "POST";
@@ -1515,8 +1515,7 @@ namespace AutoPlanning.Database
         {
             try
             {
-                // The connection is not in a using block; it is closed only on success.
-                MySqlConnection connection = new MySqlConnection(DatabaseService.Instance.ConnectionString);
+                using MySqlConnection connection = new MySqlConnection(DatabaseService.Instance.ConnectionString);
                 connection.Open();
 
                 var data = new Dictionary<string, object>

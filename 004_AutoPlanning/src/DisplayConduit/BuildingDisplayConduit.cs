@@ -405,13 +405,14 @@ namespace AutoPlanning.DisplayConduit
                 int height = 30;
 
                 // 创建一个Bitmap对象，用于绘制图例
-                Bitmap legendBitmap = new Bitmap(width, height);
-                Graphics g = Graphics.FromImage(legendBitmap);
+                using Bitmap legendBitmap = new Bitmap(width, height);
+                using Graphics g = Graphics.FromImage(legendBitmap);
 
                 g.Clear(ul.Color);
 
-                int viewWidth = RhinoDoc.ActiveDoc.Views.ActiveView.MainViewport.Bounds.Width;
-                int viewHeight = RhinoDoc.ActiveDoc.Views.ActiveView.MainViewport.Bounds.Height;
+                // Each viewport places the legend by its own size.
+                int viewWidth = e.Viewport.Bounds.Width;
+                int viewHeight = e.Viewport.Bounds.Height;
                 int unitLegendPosX = 50; // X坐标
                 // With 3 entries and an 800 px tall view, entry 0 sits at 800 - 150 - 50 = 600 and
                 // the last at 700.
@@ -419,7 +420,8 @@ namespace AutoPlanning.DisplayConduit
 
                 int labelPosX = 50 + 50;
 
-                e.Display.DrawBitmap(new DisplayBitmap(legendBitmap), unitLegendPosX, unitLegendPosY);
+                using DisplayBitmap displayBitmap = new DisplayBitmap(legendBitmap);
+                e.Display.DrawBitmap(displayBitmap, unitLegendPosX, unitLegendPosY);
                 e.Display.Draw2dText(ul.Tag ?? "", Color.Black, new Point2d(labelPosX, unitLegendPosY + height/2), true);
             }
 

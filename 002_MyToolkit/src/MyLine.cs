@@ -29,7 +29,9 @@ namespace MyToolkit
             get { return mp_to; }
             set { mp_to = value; }
         }
-        internal MyPoint mp_middle;
+        /// <summary>
+        /// The average of each coordinate of From and To: (0,0,0) and (4,2,0) give (2,1,0).
+        /// </summary>
         public MyPoint MidPoint
         {
             get { return new MyPoint((mp_from.X + mp_to.X) / 2, (mp_from.Y + mp_to.Y) / 2, (mp_from.Z + mp_to.Z) / 2); }
@@ -49,8 +51,6 @@ namespace MyToolkit
         {
             mp_from = from;
             mp_to = to;
-            // Midpoint is the average of each coordinate: (0,0,0) and (4,2,0) give (2,1,0).
-            mp_middle = new MyPoint((from.X + to.X) / 2, (from.Y + to.Y) / 2, (from.Z + to.Z) / 2);
 
         }
         /// <summary>
@@ -61,8 +61,6 @@ namespace MyToolkit
         {
             mp_from = new MyPoint(line.From);
             mp_to = new MyPoint(line.To);
-            // Midpoint is recomputed from the copied endpoints rather than copied over.
-            mp_middle = new MyPoint((mp_from.X + mp_to.X) / 2, (mp_from.Y + mp_to.Y) / 2, (mp_from.Z + mp_to.Z) / 2);
         }
         /// <summary>
         /// Converted from a Rhino Line
@@ -72,7 +70,6 @@ namespace MyToolkit
         {
             mp_from = new MyPoint(line.From);
             mp_to = new MyPoint(line.To);
-            mp_middle = new MyPoint((mp_from.X + mp_to.X) / 2, (mp_from.Y + mp_to.Y) / 2, (mp_from.Z + mp_to.Z) / 2);
         }
         #endregion
 

@@ -339,14 +339,8 @@ namespace AutoPlanning
                 if (prototypes[0].BuildingProfile.SunCalBounds.Count == 0 &&
                     prototypes[1].BuildingProfile.SunCalBounds.Count == 0)
                 {
-                    List<Point3d> samplePts = DefaultPlanarSunCalSamplePoints(prototypes[0]);
-                    GetSunCalSampleForAllFloors(prototypes[0], samplePts);
-                }
-                if (prototypes[0].BuildingProfile.SunCalBounds.Count == 0 &&
-                    prototypes[1].BuildingProfile.SunCalBounds.Count == 0)
-                {
-                    List<Point3d> samplePts = DefaultPlanarSunCalSamplePoints(prototypes[1]);
-                    GetSunCalSampleForAllFloors(prototypes[1], samplePts);
+                    GetSunCalSampleForAllFloors(prototypes[0], DefaultPlanarSunCalSamplePoints(prototypes[0]));
+                    GetSunCalSampleForAllFloors(prototypes[1], DefaultPlanarSunCalSamplePoints(prototypes[1]));
                 }
                 // 如果第一个板块有日照检测上下限
                 if (prototypes[0].BuildingProfile.SunCalBounds.Count > 0 && 

@@ -138,10 +138,10 @@ namespace MyToolkit
 
             // Keeps the vector pointing into the half plane of the named axis; an unknown
             // direction string falls back to +X.
-            double angle1 = v * dir1;
-            double angle2 = v * dir2;
+            double dot1 = v * dir1;
+            double dot2 = v * dir2;
 
-            if (angle1 < angle2) v.Reverse();
+            if (dot1 < dot2) v.Reverse();
         }
 
         // 判定线是否为空
@@ -390,14 +390,14 @@ namespace MyToolkit
                 { Math.Cos(edgeAngles[indexMin]), Math.Sin(edgeAngles[indexMin]) },
                 { -Math.Sin(edgeAngles[indexMin]), Math.Cos(edgeAngles[indexMin]) }
             };
-            Matrix<double> ThetaMatrix = Matrix<double>.Build.DenseOfArray(rotationTheta);
+            Matrix<double> thetaMatrix = Matrix<double>.Build.DenseOfArray(rotationTheta);
             // 旋转矩阵进行恢复
-            Matrix<double> TureMatrix = rotatingAreas[indexMin].Multiply(ThetaMatrix);
+            Matrix<double> restoredMatrix = rotatingAreas[indexMin].Multiply(thetaMatrix);
             // 点集矩阵转线的点集 -> 线即为最小矩形
             List<Point3d> pointList2 = new List<Point3d>();
-            for (int i = 0; i < TureMatrix.RowCount; i++)
+            for (int i = 0; i < restoredMatrix.RowCount; i++)
             {
-                Point3d pt = new Point3d(TureMatrix[i, 0], TureMatrix[i, 1], 0);
+                Point3d pt = new Point3d(restoredMatrix[i, 0], restoredMatrix[i, 1], 0);
                 pointList2.Add(pt);
             }
             return new Polyline(pointList2);

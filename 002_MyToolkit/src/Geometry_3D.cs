@@ -9,27 +9,27 @@ namespace MyToolkit
         {
             var faces = brep.Faces;
 
-            int indexH = 0;
-            double zMinT = double.MaxValue;
+            int bottomIndex = 0;
+            double zMin = double.MaxValue;
             // The face whose bounding box centre has the lowest Z is taken as the bottom face. On
             // a tie, the earlier face is kept.
             for (int i = 0; i < faces.Count; i++)
             {
                 var bbox = faces[i].GetBoundingBox(false);
                 var pt = bbox.Center;
-                if (pt.Z < zMinT)
+                if (pt.Z < zMin)
                 {
-                    zMinT = pt.Z;
-                    indexH = i;
+                    zMin = pt.Z;
+                    bottomIndex = i;
                 }
             }
 
-            var tempFace = faces[indexH];
+            var bottomFace = faces[bottomIndex];
 
-            surface = tempFace;
+            surface = bottomFace;
 
             // 曲线外轮廓先离散成多段线
-            var outer = tempFace.OuterLoop.To3dCurve();
+            var outer = bottomFace.OuterLoop.To3dCurve();
             if (!outer.TryGetPolyline(out Polyline pl))
                 pl = outer.ToPolyline(0.01, 0.1, 0, 0).ToPolyline();
 

@@ -53,12 +53,12 @@ namespace MyToolkit
             int polyCount = pLine.Count;
             for (int i = 0; i < polyCount; i++)
             {
-                Point3d A2 = pLine[i];
+                Point3d b1 = pLine[i];
                 // The modulo wraps the last vertex back to the first, so an open polyline is
                 // tested as if closed; for a closed polyline whose last point repeats the first,
                 // the extra edge has zero length.
-                Point3d B1 = pLine[(i + 1) % polyCount];
-                if (LineLineIntersect(a1, a2, A2, B1) == true) return true;
+                Point3d b2 = pLine[(i + 1) % polyCount];
+                if (LineLineIntersect(a1, a2, b1, b2)) return true;
             }
             return false;
         }
@@ -454,10 +454,10 @@ namespace MyToolkit
             // Set absolute tolerance as current tolerance
             double tol = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
 
-            List<Point3d> point = new List<Point3d>();
+            List<Point3d> points = new List<Point3d>();
             if (brep == null)
             {
-                return point;
+                return points;
             };
 
             // Get the bounding box of the Brep
@@ -504,9 +504,9 @@ namespace MyToolkit
                 // Get the midpoint of the intersection curve
                 Point3d midpoint = curve.PointAt((curve.Domain.T0 + curve.Domain.T1) / 2);
                 // Curve midpoints sit on the brep surface where it meets the diagonal section.
-                point.Add(midpoint);
+                points.Add(midpoint);
             }
-            return point;
+            return points;
 
 
 
@@ -558,8 +558,7 @@ namespace MyToolkit
             // The copy is moved down by distance and extruded 2 × distance upward, so the result
             // spans ±distance around the original. Only the first joined edge loop is used.
             brep_.Translate(0, 0, -distance);
-            Brep b = Surface.CreateExtrusion(Curve.JoinCurves(brep_.Edges)[0], new Vector3d(0, 0, distance * 2)).ToBrep().CapPlanarHoles(RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
-            return b;
+            return Surface.CreateExtrusion(Curve.JoinCurves(brep_.Edges)[0], new Vector3d(0, 0, distance * 2)).ToBrep().CapPlanarHoles(RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
         }
         #endregion
 

@@ -56,9 +56,9 @@ namespace MyToolkit
                 return new MyPlane
                 {
                     Origin = MyPoint.WorldOrigin,
-                    XAxis = new MyVector(1.0, 0.0, 0.0),
-                    YAxis = new MyVector(0.0, 1.0, 0.0),
-                    ZAxis = new MyVector(0.0, 0.0, 1.0)
+                    XAxis = MyVector.RhinoX,
+                    YAxis = MyVector.RhinoY,
+                    ZAxis = MyVector.RhinoZ
                 };
             }
         }

@@ -160,9 +160,9 @@ namespace MyToolkit
             // Calculate the distance between the point and the line: the cross product's length over the line's length
             double dx = line.To.X - line.From.X, dy = line.To.Y - line.From.Y, dz = line.To.Z - line.From.Z;
             double px = this.X - line.From.X, py = this.Y - line.From.Y, pz = this.Z - line.From.Z;
-            double lineLength = Math.Sqrt(Math.Pow(py * dz - pz * dy, 2) + Math.Pow(pz * dx - px * dz, 2) + Math.Pow(px * dy - py * dx, 2));
+            double crossLength = Math.Sqrt(Math.Pow(py * dz - pz * dy, 2) + Math.Pow(pz * dx - px * dz, 2) + Math.Pow(px * dy - py * dx, 2));
             double denominator = Math.Sqrt(dx * dx + dy * dy + dz * dz);
-            double distance = (lineLength) / denominator;
+            double distance = (crossLength) / denominator;
 
 
             return distance;

@@ -557,38 +557,37 @@ namespace ViewModel
 
         private static (int, int) EstimateFloorRange()
         {
-            double area = MainViewModel.Instance.AreaRatio;
-            double cover = MainViewModel.Instance.CoverageRatio;
+            double areaRatio = MainViewModel.Instance.AreaRatio;
             double maxH = MainViewModel.Instance.MaxHeight;
-            double initF = Instance.StandardFloorHeight;
-            double firstF = Instance.BottomFloorHeight;
+            double standardHeight = Instance.StandardFloorHeight;
+            double bottomHeight = Instance.BottomFloorHeight;
             // Suggested upper floor count: one bottom floor plus as many standard floors as fit
             // under the height limit, rounded down. With a limit of 54, bottom 4.5 and standard 3,
             // (54-4.5)/3 = 16.5 becomes 16, so max is 17.
-            int max = (int)Math.Floor((maxH - firstF) / initF) + 1;
+            int max = (int)Math.Floor((maxH - bottomHeight) / standardHeight) + 1;
             // Each plot-ratio band sets a minimum floor count. When max is not above that minimum,
             // control falls through to the later checks and can end at (max, max).
-            if (area <= 1)
+            if (areaRatio <= 1)
             {
                 if (max >= 11) return (5, 11);
                 else if (max < 11 && max > 5) return (5, max);
             }
-            if (area > 1 && area <= 1.2)
+            if (areaRatio > 1 && areaRatio <= 1.2)
             {
                 if (max >= 12) return (6, 12);
                 else if (max < 12 && max > 6) return (6, max);
             }
-            if (area > 1.2 && area <= 1.7)
+            if (areaRatio > 1.2 && areaRatio <= 1.7)
             {
                 if (max > 9) return (9, max);
             }
-            if (area > 1.7 && area <= 2)
+            if (areaRatio > 1.7 && areaRatio <= 2)
             {
                 if (max > 10) return (10, max);
             }
             // The else branch also catches every area of 1.7 or less that earlier bands did not
             // return on, so a low ratio with a high max can still return (15, max).
-            if (area > 2 && area <= 2.5)
+            if (areaRatio > 2 && areaRatio <= 2.5)
             {
                 if (max > 12) return (12, max);
             }

@@ -115,7 +115,7 @@ namespace ViewModel
         internal string _leftUnitTag;
         internal string _rightUnitTag;
         internal MutationTag _leftBuildingMutationTag;
-        internal MutationTag _rightBuildingMatationTag;
+        internal MutationTag _rightBuildingMutationTag;
         internal string _dualTag;
 
         public string LeftBuildingTag {
@@ -144,8 +144,8 @@ namespace ViewModel
         }
 
         public MutationTag RightBuildingMutationTag {
-            get => _rightBuildingMatationTag;
-            set => _rightBuildingMatationTag = value;
+            get => _rightBuildingMutationTag;
+            set => _rightBuildingMutationTag = value;
         }
 
         public string DualTag {
@@ -160,7 +160,7 @@ namespace ViewModel
             this._leftBuildingMutationTag = leftBuildingMutationTag;
             this._rightBuildingTag = rightBuildingTag;
             this._rightUnitTag = rightUnitTag;
-            this._rightBuildingMatationTag = rightBuildingMutationTag;
+            this._rightBuildingMutationTag = rightBuildingMutationTag;
             // DualTag is set here and in SetComposition only. Assigning LeftBuildingTag or
             // RightBuildingTag through their setters leaves it unchanged.
             this._dualTag = $"{this._leftBuildingTag}-{this._rightBuildingTag}";
@@ -711,9 +711,9 @@ namespace ViewModel
 
         private void SynchronizationProperties(object src,object des)
         {
-            var Props = src.GetType().GetProperties();
+            var props = src.GetType().GetProperties();
             object value;
-            foreach(var p in Props)
+            foreach(var p in props)
             {
                 value = p.GetValue(src);
                 p.SetValue(des,value);
@@ -911,10 +911,10 @@ namespace ViewModel
         {
             // The unit offset is read along the unit plane's axes, so a rotated unit plane rotates
             // the room with it.
-            var arc = this.UnitBaseOffsetVector.DeltaX * this.BaseUnitPlane.XAxis +
+            var offset = this.UnitBaseOffsetVector.DeltaX * this.BaseUnitPlane.XAxis +
             this.UnitBaseOffsetVector.DeltaY * this.BaseUnitPlane.YAxis +
             this.UnitBaseOffsetVector.DeltaZ * this.BaseUnitPlane.ZAxis;
-            var p = this.BaseUnitPlane.Origin + arc;
+            var p = this.BaseUnitPlane.Origin + offset;
             this.RoomPlane = new MyPlane(p, this.BaseUnitPlane.XAxis, this.BaseUnitPlane.YAxis, this.BaseUnitPlane.ZAxis);
         }
 

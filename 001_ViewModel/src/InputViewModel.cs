@@ -157,9 +157,7 @@ namespace ViewModel
                 double area = 0;
                 for (int j = 0; j < unitAreas.Count; j++)
                 {
-                    double CA = UnitAreas[j];
-                    int UN = building.UnitNums[j];
-                    area += CA * UN;
+                    area += UnitAreas[j] * building.UnitNums[j];
                 }
                 // Assigning the value raises no change notification, because BuildingType has
                 // none; views must refresh in some other way.

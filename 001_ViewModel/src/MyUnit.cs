@@ -258,15 +258,15 @@ namespace ViewModel
 
         public static void AddUnitToImportedUnitLibrary(MyUnit myUnit)
         {
-            bool flag = false;
+            bool matched = false;
             foreach (var unit in EditViewModel.Instance.ImportedUnitLibrary)
             {
                 if (unit.Tag == myUnit.Tag)
                 {
                     // Only units with the same Tag are compared; the first geometric match
                     // supplies the BaseUnitID.
-                    flag = myUnit.CompareUnitWithSameTag(unit);
-                    if (flag)
+                    matched = myUnit.CompareUnitWithSameTag(unit);
+                    if (matched)
                     {
                         myUnit.BaseUnitID = string.Copy(unit.UnitID);
                         break;
@@ -276,7 +276,7 @@ namespace ViewModel
 
             // When nothing matches, the unit becomes its own base and enters the library, so later
             // units with the same shape will link to it.
-            if (flag is false)
+            if (matched is false)
             {
                 myUnit.BaseUnitID = string.Copy(myUnit.UnitID);
                 EditViewModel.Instance.ImportedUnitLibrary.Add(myUnit);

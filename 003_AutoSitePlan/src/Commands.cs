@@ -111,7 +111,7 @@ namespace AutoSitePlan
 
                     // The shadow outline is drawn with display order 1 and the hatch with -10, so
                     // the outline sits above its fill.
-                    ObjectAttributes filletAtrr = new ObjectAttributes
+                    ObjectAttributes shadowCurveAttr = new ObjectAttributes
                     {
                         Mode = ObjectMode.Hidden,
                         ObjectColor = Color.DarkBlue,
@@ -119,7 +119,7 @@ namespace AutoSitePlan
                         DisplayOrder = 1
                     };
 
-                    ObjectAttributes objAtrr = new ObjectAttributes
+                    ObjectAttributes shadowHatchAttr = new ObjectAttributes
                     {
                         Mode = ObjectMode.Hidden,
                         ObjectColor = Color.DarkBlue,
@@ -145,9 +145,9 @@ namespace AutoSitePlan
                     //添加建筑填充
                     b.ObjFillingID = doc.Objects.AddBrep(Brep.CreatePlanarBreps(b.BuildingCurve, doc.ModelAbsoluteTolerance)[0], attrLayer);
                     //添加建筑阴影
-                    b.ShadowCrvID = doc.Objects.AddCurve(b.BuildingShadow.boundary, filletAtrr);
+                    b.ShadowCrvID = doc.Objects.AddCurve(b.BuildingShadow.boundary, shadowCurveAttr);
                     //添加阴影填充                
-                    b.ShadowHatchID = doc.Objects.AddHatch(b.BuildingShadow.Hatch, objAtrr);
+                    b.ShadowHatchID = doc.Objects.AddHatch(b.BuildingShadow.Hatch, shadowHatchAttr);
 
                     b.TextID = doc.Objects.AddText(b.Text_Annotation, textAttr);
 
@@ -291,29 +291,29 @@ namespace AutoSitePlan
                 pt0 = gp.Point();
             }
 
-            using (GetPoint gc = new GetPoint())
+            using (GetPoint gp = new GetPoint())
             {
-                gc.SetCommandPrompt("第二个点");
+                gp.SetCommandPrompt("第二个点");
 
                 // Set the base point and activate DynamicDraw event
-                gc.SetBasePoint(pt0, true);
+                gp.SetBasePoint(pt0, true);
                 // While picking the second point, a preview path from the first point to the
                 // cursor is built and its centre curve drawn each frame.
-                gc.DynamicDraw += (sender, e) => {
+                gp.DynamicDraw += (sender, e) => {
                     P2P_Path previewPath = new P2P_Path(new List<Point3d> { pt0, e.CurrentPoint });
                     Curve crv = previewPath.CenterCurve;
                     e.Display.DrawCurve(crv, Color.DarkRed);
                 };
 
                 // Get the end point of the polyline
-                if (gc.Get() != GetResult.Point)
+                if (gp.Get() != GetResult.Point)
                 {
                     RhinoApp.WriteLine("No end point was selected.");
                     path = null;
                     return pts;
                 }
 
-                pt1 = gc.Point();
+                pt1 = gp.Point();
             }
 
             pts.Add(pt0);

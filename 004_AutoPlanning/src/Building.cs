@@ -222,7 +222,7 @@ namespace AutoPlanning
             }
             LightSamples = new List<List<Point3d>>();
             // Motion state starts fresh, so a copy only moves after its own CalVec.
-            Velocity = new Vector3d(0, 0, 0);
+            Velocity = Vector3d.Zero;
             Transform = Transform.Identity;
             InitHeight();
             InitVolume();
@@ -257,7 +257,7 @@ namespace AutoPlanning
             Neighbors = new List<Building>();
             LightStatus = new List<int>() { 0, 0 };
             LightSamples = new List<List<Point3d>>();
-            Velocity = new Vector3d(0, 0, 0);
+            Velocity = Vector3d.Zero;
             Transform = Transform.Identity;
 
             InitHeight();
@@ -757,8 +757,8 @@ namespace AutoPlanning
                 Vector3d vec = facade.GetOffsetDirection(Position);
                 // 与Yaxis夹角线判断
                 double dist = 0;
-                Vector3d axis0 = new Vector3d(0, 1, 0);
-                Vector3d axis1 = new Vector3d(1, 0, 0);
+                Vector3d axis0 = Vector3d.YAxis;
+                Vector3d axis1 = Vector3d.XAxis;
                 double prod0 = Vector3d.Multiply(vec, axis0);
                 double prod1 = Vector3d.Multiply(vec, axis1);
                 // cos(π/4) ≈ 0.707, so a facade whose offset direction lies within 45° of world Y
@@ -881,7 +881,7 @@ namespace AutoPlanning
                 pLinePts = pLinePts = extPl.GetRange(0, extPl.Count).ToList();
             }
 
-            Vector3d dir = new Vector3d(0, 1, 0);
+            Vector3d dir = Vector3d.YAxis;
 
             List<Point3d> pts = new List<Point3d>();
             foreach(Point3d point in pLinePts)
@@ -1126,10 +1126,10 @@ namespace AutoPlanning
             // the sum is normalised.
             List<double> vecWeight = new List<double>() { 1, 0.5, 0.3 };
 
-            Velocity = new Vector3d(0, 0, 0);
+            Velocity = Vector3d.Zero;
             Vector3d vecBound = CalVecBound();
             Vector3d vecBuilding = CalVecBuilding();
-            Vector3d vecObstacle = new Vector3d(0, 0, 0);
+            Vector3d vecObstacle = Vector3d.Zero;
 
             if (MySiteManager.Instance.ObstacleList.Count != 0)
             {
@@ -1155,7 +1155,7 @@ namespace AutoPlanning
         /// <returns></returns>
         private Vector3d CalVecBound()
         {
-            Vector3d ret = new Vector3d(0, 0, 0);
+            Vector3d ret = Vector3d.Zero;
 
             if (CheckConfWithBound(out Point3d point))
             {
@@ -1186,7 +1186,7 @@ namespace AutoPlanning
         /// <returns></returns>
         private Vector3d CalVecBuilding()
         {
-            Vector3d ret = new Vector3d(0, 0, 0);
+            Vector3d ret = Vector3d.Zero;
 
             if (Neighbors.Count != 0)
             {
@@ -1204,7 +1204,7 @@ namespace AutoPlanning
                         {
                             // Coincident origins have no direction, so the push defaults to world
                             // +X.
-                            v = new Vector3d(1, 0, 0);
+                            v = Vector3d.XAxis;
                         }
                         else
                         {
@@ -1230,7 +1230,7 @@ namespace AutoPlanning
         /// <returns></returns>
         private Vector3d CalVecObstacle()
         {
-            Vector3d ret = new Vector3d(0, 0, 0);
+            Vector3d ret = Vector3d.Zero;
             Point3d center = Position.Origin;
             if (CheckConfWithObstacle(out Guid? id))
             {
@@ -1294,7 +1294,7 @@ namespace AutoPlanning
 
             if (outPts.Count > 0)
             {
-                point = new Point3d(0, 0, 0);
+                point = Point3d.Origin;
                 foreach (var op in outPts)
                 {
                     point = point + op;
@@ -1326,7 +1326,7 @@ namespace AutoPlanning
 
                 if (outPts.Count > 0)
                 {
-                    point = new Point3d(0, 0, 0);
+                    point = Point3d.Origin;
                     foreach (var op in outPts)
                     {
                         point = point + op;
@@ -1338,7 +1338,7 @@ namespace AutoPlanning
                 }
 
                 IsConfWithBound = false;
-                point = new Point3d(0, 0, 0);
+                point = Point3d.Origin;
                 return false;
             }
         }
@@ -1607,7 +1607,7 @@ namespace AutoPlanning
             // When the bounding profile is empty, the building moves by zero.
             if (vector == Vector3d.Unset)
             {
-                vector = new Vector3d(0, 0, 0);
+                vector = Vector3d.Zero;
             }
 
 
@@ -1621,7 +1621,7 @@ namespace AutoPlanning
         private void OutwardPushToBound()
         {
             Polyline bbxPl = Template.TemplateProfile.BoundingProfile;
-            Point3d sum = new Point3d(0, 0, 0);
+            Point3d sum = Point3d.Origin;
             List<Point3d> inPts = new List<Point3d>();
 
             foreach (Point3d pt in bbxPl)
@@ -1701,7 +1701,7 @@ namespace AutoPlanning
 
         private bool OutsidePointAverage(out Point3d averagePoint)
         {
-            averagePoint = new Point3d(0, 0, 0);
+            averagePoint = Point3d.Origin;
             int outCount = 0;
             var isOver = false;
 
@@ -1749,7 +1749,7 @@ namespace AutoPlanning
                 Vector3d backVec = instance.BackVector(projVecAnchor);
 
                 // 3.2.计算融合后合矢量
-                Vector3d newVec = new Vector3d(0, 0, 0);
+                Vector3d newVec = Vector3d.Zero;
                 if (backVec != Vector3d.Unset)
                 {
                     newVec = projVecAnchor * NextStep + backVec;
@@ -2437,7 +2437,7 @@ namespace AutoPlanning
                 LightStatus.Add(status);
             }
             LightSamples = new List<List<Point3d>>();
-            Velocity = new Vector3d(0, 0, 0);
+            Velocity = Vector3d.Zero;
             Transform = Transform.Identity;
             InitHeight();
             InitVolume();

@@ -493,7 +493,7 @@ namespace AutoPlanning
                 width += unit.Length;
             }
 
-            Point3d p1 = new Point3d(0, 0, 0);
+            Point3d p1 = Point3d.Origin;
             Point3d p2 = p1 + Vector3d.XAxis * width;
             Point3d p3 = p2 + Vector3d.YAxis * (UnitsOneFloor[0].Depth + this.CorridorWidth);
             double tmp = (width - 8.4) / 2;
@@ -520,7 +520,7 @@ namespace AutoPlanning
         [Obsolete]
         public Polyline ProfileB()
         {
-            Point3d p1 = new Point3d(0, 0, 0);
+            Point3d p1 = Point3d.Origin;
             Point3d p2 = p1 + Vector3d.XAxis * 25.2;
             Point3d p3 = p2 + Vector3d.YAxis * 19.5;
             Point3d p4 = p3 - Vector3d.XAxis * 6.9;

@@ -230,7 +230,7 @@ namespace AutoPlanning
                     // Grid points are built in the site's unrotated frame, the one set up by
                     // SiteProcess, and are turned back by the site angle about the world origin
                     // before the containment test.
-                    Transform transform = Transform.Rotation(siteDegree, new Vector3d(0, 0, 1), new Point3d(0, 0, 0));
+                    Transform transform = Transform.Rotation(siteDegree, Vector3d.ZAxis, Point3d.Origin);
                     point.Transform(transform);
                     if (siteCurve.Contains(point, Plane.WorldXY, 0.001) != PointContainment.Outside)
                     {
@@ -280,7 +280,7 @@ namespace AutoPlanning
                     interval1 = axisX * x;
                     interval2 = axisY * y;
                     Point3d point = origin + interval1 + interval2;
-                    Transform transform = Transform.Rotation(siteDegree, new Vector3d(0, 0, 1), new Point3d(0, 0, 0));
+                    Transform transform = Transform.Rotation(siteDegree, Vector3d.ZAxis, Point3d.Origin);
                     point.Transform(transform);
                     samples.Add(point);
                     samplesRest.Add(point);
@@ -363,7 +363,7 @@ namespace AutoPlanning
                     // The staggered grid snaps within 30% of the mean box side, so it drops fewer
                     // outside points than the plain grid's 10%.
                     double deviation = (axisX.Length + axisY.Length) / 2 * 0.3;
-                    Transform transform = Transform.Rotation(siteDegree, new Vector3d(0, 0, 1), new Point3d(0, 0, 0));
+                    Transform transform = Transform.Rotation(siteDegree, Vector3d.ZAxis, Point3d.Origin);
                     point.Transform(transform);
                     
                     if (siteCurve.Contains(point, Plane.WorldXY, 0.001) != PointContainment.Outside)
@@ -409,7 +409,7 @@ namespace AutoPlanning
                     interval1 = axisX * x;
                     interval2 = axisY * y;
                     Point3d point = origin + interval1 + interval2;
-                    Transform transform = Transform.Rotation(siteDegree, new Vector3d(0, 0, 1), new Point3d(0, 0, 0));
+                    Transform transform = Transform.Rotation(siteDegree, Vector3d.ZAxis, Point3d.Origin);
                     point.Transform(transform);
                     samples.Add(point);
                     samplesRest.Add(point);
@@ -426,12 +426,12 @@ namespace AutoPlanning
             // back by plus the angle.
             Curve siteCurve = Curve.ProjectToPlane(MySiteManager.Instance.MysiteObj.SiteRedline.Curve, Plane.WorldXY);
             double siteDegree = MySiteManager.Instance.Angle;
-            siteCurve.Rotate(-siteDegree, new Vector3d(0, 0, 1), new Point3d(0, 0, 0));
+            siteCurve.Rotate(-siteDegree, Vector3d.ZAxis, Point3d.Origin);
 
             BoundingBox box = siteCurve.GetBoundingBox(true);
             // This turns the local projected copy back, which matters only if the projection
             // returned the same instance.
-            siteCurve.Rotate(siteDegree, new Vector3d(0, 0, 1), new Point3d(0, 0, 0));
+            siteCurve.Rotate(siteDegree, Vector3d.ZAxis, Point3d.Origin);
 
             Point3d[] p = box.GetCorners();
 

@@ -341,7 +341,7 @@ namespace AutoPlanning
             // Y axis is X rotated +90 degrees about Z, so the plane normal points up.
             var vecy = new Vector3d(-y, x, 0);
 
-            return new Plane(new Point3d(0, 0, 0), vecx, vecy);
+            return new Plane(Point3d.Origin, vecx, vecy);
         }
     }
 

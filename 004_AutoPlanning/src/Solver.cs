@@ -889,7 +889,7 @@ namespace AutoPlanning
         /// <returns></returns>
         private static List<Point3d> RoundedOrderPoints(List<Point3d> points, bool fromCenterDescending)
         {
-            Point3d sumPoint = new Point3d(0, 0, 0);//存储点位
+            Point3d sumPoint = Point3d.Origin;//存储点位
             foreach (Point3d point in points)//加起来
             {
                 sumPoint += point;
@@ -1528,8 +1528,8 @@ namespace AutoPlanning
         /// <param name="building"></param>
         private static void PlaceBuildingVolumeWithCorner(Point3d point, int index, double x, double y, ref Building building)
         {
-            Point3d corner = new Point3d(0, 0, 0);
-            Point3d origin = new Point3d(0, 0, 0);
+            Point3d corner = Point3d.Origin;
+            Point3d origin = Point3d.Origin;
             double length = building.Profile.Length;
             double depth = building.Profile.Depth;
             switch (index)

@@ -55,7 +55,7 @@ namespace AutoPlanning.Processor
             List<Point3d> Airshaft1 = new List<Point3d>() { pointA, pointB, pointC, pointD };
 
             // Init unit1
-            Point3d pointE = new Point3d(0, 0, 0);
+            Point3d pointE = Point3d.Origin;
             Point3d pointF = new Point3d(10, 0, 0);
             Point3d pointG = new Point3d(10, -5, 0);
             Point3d pointH = new Point3d(0, -5, 0);
@@ -78,7 +78,7 @@ namespace AutoPlanning.Processor
             // the same 10 by 5 area as unit1.
             Point3d pointJ = new Point3d(10, -4, 0);
             Point3d pointK = new Point3d(10, 0, 0);
-            Point3d pointL = new Point3d(0, 0, 0);
+            Point3d pointL = Point3d.Origin;
             List<Point3d> unit12 = new List<Point3d>() { pointI, pointJ, pointK, pointL };
 
             // Init unit3

@@ -274,7 +274,7 @@ namespace AutoPlanning
             Height = Template.Height;
             // A height strictly above 27 counts as highrise, so exactly 27 is multistory. This
             // choice also selects which setback curve becomes Bound.
-            IsHighrise = Height > 27 ? true : false;
+            IsHighrise = Height > 27;
 
             Bound = IsHighrise? MySiteManager.Instance.MysiteObj.SetbackHighrise.Curve : MySiteManager.Instance.MysiteObj.SetbackMulti.Curve;
         }
@@ -996,28 +996,28 @@ namespace AutoPlanning
         {
             double houseDepth = this.Profile.Length;
 
-            double hd = 0;
+            double spacing = 0;
             if (IsHighrise)
             {
                 // In the "杭州" rule, both the interval and the depth-based value are scaled by 0.9.
                 // For example, Height 60 and depth 12 give ((60 − 24) × 0.3 + 12) × 0.9 = 20.52,
                 // which is capped by factor × Height and floored at 0.9 × interval.
-                double qgf1 = ClearanceSettingManager.Instance.ParallelHighriseInterval * 0.9;
+                double minSpacing = ClearanceSettingManager.Instance.ParallelHighriseInterval * 0.9;
 
-                double qgf2 = ((Height - 24) * 0.3 + houseDepth) * 0.9;
+                double depthSpacing = ((Height - 24) * 0.3 + houseDepth) * 0.9;
 
-                double qgydmhf = ClearanceSettingManager.Instance.ParallelHighriseFactor * Height;
+                double heightSpacing = ClearanceSettingManager.Instance.ParallelHighriseFactor * Height;
 
-                hd = Math.Min(qgf2, qgydmhf);
+                spacing = Math.Min(depthSpacing, heightSpacing);
 
-                hd = Math.Max(hd, qgf1);
+                spacing = Math.Max(spacing, minSpacing);
             }
             else
             {
-                hd = Math.Max(ClearanceSettingManager.Instance.ParallelMultistoryInterval, ClearanceSettingManager.Instance.ParallelMultistoryFactor * Height);
+                spacing = Math.Max(ClearanceSettingManager.Instance.ParallelMultistoryInterval, ClearanceSettingManager.Instance.ParallelMultistoryFactor * Height);
             }
 
-            return hd;
+            return spacing;
         }
 
         private double DefaultVerticalDist()
@@ -1349,8 +1349,8 @@ namespace AutoPlanning
         /// <returns></returns>
         private bool CheckFlip()
         {
-            var ns = MySiteManager.Instance.MysiteObj.SiteRedlineSouth;
-            var ss = MySiteManager.Instance.MysiteObj.SiteRedlineNorth;
+            var southRedlines = MySiteManager.Instance.MysiteObj.SiteRedlineSouth;
+            var northRedlines = MySiteManager.Instance.MysiteObj.SiteRedlineNorth;
             Point3d pt = Position.Origin;
             // The origin must lie within 23 of a redline curve for a flip to happen.
             double dist = 23;
@@ -1358,7 +1358,7 @@ namespace AutoPlanning
             // Near any curve in SiteRedlineSouth, a flipped zone is restored to its unflipped
             // side, and the north curves are not looked at, so the zone stays put when both are
             // near.
-            foreach (Curve item in ns)
+            foreach (Curve item in southRedlines)
             {
                 item.ClosestPoint(pt, out double t);
                 if (pt.DistanceTo(item.PointAt(t)) < dist)
@@ -1374,7 +1374,7 @@ namespace AutoPlanning
 
             // Near any curve in SiteRedlineNorth, the zone is flipped once. It reports true even
             // when it was already flipped.
-            foreach (Curve item in ss)
+            foreach (Curve item in northRedlines)
             {
                 pt = Position.Origin;
                 item.ClosestPoint(pt, out double t);
@@ -1622,21 +1622,21 @@ namespace AutoPlanning
         {
             Polyline bbxPl = Template.TemplateProfile.BoundingProfile;
             Point3d sum = Point3d.Origin;
-            List<Point3d> inPts = new List<Point3d>();
+            List<Point3d> outPts = new List<Point3d>();
 
             foreach (Point3d pt in bbxPl)
             {
                 if (Bound.Contains(pt, Plane.WorldXY, 0.001) == PointContainment.Outside)
                 {
-                    inPts.Add(pt);
+                    outPts.Add(pt);
                     sum += pt;
                 }
             }
             // Outside corners are averaged into one point, which moves the whole building once
             // before the iterative correction.
-            if (inPts.Count > 0)
+            if (outPts.Count > 0)
             {
-                Point3d average = sum / inPts.Count;
+                Point3d average = sum / outPts.Count;
 
                 MoveBasedOnClosestPointOnBound(average);
 
@@ -1877,13 +1877,13 @@ namespace AutoPlanning
             return (outPt, closetIdx, closetPt, affectiveBoundT);
         }
 
-        private (List<Point3d> sortedPts, List<double> tParams, List<int> curpointedTs)
+        private (List<Point3d> sortedPts, List<double> tParams, List<int> cornerIndices)
             SortBbxPointsToBoundDistance(Polyline buildingBbx)
         {
             // Corners are ordered by their distance to the bound, and each keeps its original
             // index and closest parameter.
             var pts_tvalue_idx = buildingBbx.Select((p, index) =>
-                               new f<Point3d, double, int>(p, ClosestPointTOnCurve(p), index))
+                               new IndexedBoundPoint<Point3d, double, int>(p, ClosestPointTOnCurve(p), index))
                                .ToList()
                                .OrderBy(x => x.point.DistanceTo(Bound.PointAt(x.T)))
                                .ToList();
@@ -2079,9 +2079,9 @@ namespace AutoPlanning
                     HeightData heightData = i.HeightData;
                     double totalHeight = heightData.SiteHeight + heightData.InOutHeight + heightData.StiltHeight;
 
-                    foreach (AutoPlanning.Bound.Airshaft atrshaft in i.BuildingProfile.AirShafts)
+                    foreach (AutoPlanning.Bound.Airshaft airshaft in i.BuildingProfile.AirShafts)
                     {
-                        NurbsCurve curve = atrshaft.Profile.ToNurbsCurve();
+                        NurbsCurve curve = airshaft.Profile.ToNurbsCurve();
                         curve.Translate(new Vector3d(0, 0, totalHeight));
                         curvesForSurface.Add(curve);
                     }
@@ -2453,13 +2453,13 @@ namespace AutoPlanning
     /// <summary>
     /// A point with its parameter on the bound and its index among the corners.
     /// </summary>
-    public class f<T1, T2, T3>
+    public class IndexedBoundPoint<T1, T2, T3>
     {
         public T1 point;
         public T2 T;
         public T3 Index;
 
-        public f(T1 point, T2 t, T3 index)
+        public IndexedBoundPoint(T1 point, T2 t, T3 index)
         {
             this.point = point;
             this.T = t;

@@ -234,18 +234,18 @@ namespace AutoPlanning
                 RightBuildingPrototype = RightBuildingPrototype.SelfMirror();
             }
 
-            var lisg = LeftBuildingPrototype.RightInterfaceSeg;
-            var risg = RightBuildingPrototype.LeftInterfaceSeg;
-            if (lisg == null || risg == null)
+            var leftInterfaceSeg = LeftBuildingPrototype.RightInterfaceSeg;
+            var rightInterfaceSeg = RightBuildingPrototype.LeftInterfaceSeg;
+            if (leftInterfaceSeg == null || rightInterfaceSeg == null)
             {
                 throw new ArgumentException("No connecting interface found in dual composition");
             }
-            MyPoint midLeft = lisg.Value.MidPoint;
+            MyPoint midLeft = leftInterfaceSeg.Value.MidPoint;
             // Each side is shifted so the midpoint of its interface segment lands 0.15 off the
             // origin. For example, a left interface midpoint at (10, 5, 0) gives offset (-10.15,
             // -5, 0), which leaves a 0.3 gap along X between the two buildings.
             Vector3d lOffset = new Point3d(-0.15, 0, 0) - new Point3d(midLeft.X, midLeft.Y, midLeft.Z);
-            MyPoint midRight = risg.Value.MidPoint;
+            MyPoint midRight = rightInterfaceSeg.Value.MidPoint;
             Vector3d rOffset = new Point3d(0.15, 0, 0) - new Point3d(midRight.X, midRight.Y, midRight.Z);
 
             Point3d lNewOrigin = LeftBuildingPrototype.BuildingProfile.Plane.Origin + lOffset;
@@ -281,32 +281,32 @@ namespace AutoPlanning
                 throw new ArgumentException("No BuildingProfile found in dual composition");
             }
 
-            var li = LeftBuildingPrototype.RightInterfaceSeg;
-            var ri = RightBuildingPrototype.LeftInterfaceSeg;
-            if (li == null || ri == null)
+            var leftInterfaceSeg = LeftBuildingPrototype.RightInterfaceSeg;
+            var rightInterfaceSeg = RightBuildingPrototype.LeftInterfaceSeg;
+            if (leftInterfaceSeg == null || rightInterfaceSeg == null)
             {
                 throw new ArgumentException("No connecting interface found in dual composition");
             }
-            MyLine lil = li.Value;
-            MyLine ril = ri.Value;
+            MyLine leftInterface = leftInterfaceSeg.Value;
+            MyLine rightInterface = rightInterfaceSeg.Value;
 
-            MyPoint lilF = lil.From;
-            MyPoint lilT = lil.To;
-            MyPoint rilF = ril.From;
-            MyPoint rilT = ril.To;
+            MyPoint leftFrom = leftInterface.From;
+            MyPoint leftTo = leftInterface.To;
+            MyPoint rightFrom = rightInterface.From;
+            MyPoint rightTo = rightInterface.To;
             Line l = new Line();
             Line r = new Line();
             // Endpoints are paired by Y (tolerance 0.001) so the bridging lines do not cross when
             // the two interface segments run in opposite directions.
-            if (Math.Abs(lilF.Y - rilF.Y) < 0.001)
+            if (Math.Abs(leftFrom.Y - rightFrom.Y) < 0.001)
             {
-                l = new Line(new Point3d(lilF.X, lilF.Y, lilF.Z), new Point3d(rilF.X, rilF.Y, rilF.Z));
-                r = new Line(new Point3d(lilT.X, lilT.Y, lilT.Z), new Point3d(rilT.X, rilT.Y, rilT.Z));
+                l = new Line(new Point3d(leftFrom.X, leftFrom.Y, leftFrom.Z), new Point3d(rightFrom.X, rightFrom.Y, rightFrom.Z));
+                r = new Line(new Point3d(leftTo.X, leftTo.Y, leftTo.Z), new Point3d(rightTo.X, rightTo.Y, rightTo.Z));
             }
             else
             {
-                l = new Line(new Point3d(lilF.X, lilF.Y, lilF.Z), new Point3d(rilT.X, rilT.Y, rilT.Z));
-                r = new Line(new Point3d(lilT.X, lilT.Y, lilT.Z), new Point3d(rilF.X, rilF.Y, rilF.Z));
+                l = new Line(new Point3d(leftFrom.X, leftFrom.Y, leftFrom.Z), new Point3d(rightTo.X, rightTo.Y, rightTo.Z));
+                r = new Line(new Point3d(leftTo.X, leftTo.Y, leftTo.Z), new Point3d(rightFrom.X, rightFrom.Y, rightFrom.Z));
             }
 
             List<Line> lSegs = LeftBuildingPrototype.BuildingProfile.DrawSegments();
@@ -316,14 +316,14 @@ namespace AutoPlanning
             {
                 // Removes the interface edge by matching segment midpoints within 0.001. Any other
                 // edge with the same midpoint is dropped as well.
-                if (lil.MidPoint.DistanceTo(new MyPoint((line.From + line.To) / 2)) > 0.001)
+                if (leftInterface.MidPoint.DistanceTo(new MyPoint((line.From + line.To) / 2)) > 0.001)
                 {
                     curves.Add(line.ToNurbsCurve());
                 }
             }
             foreach (Line line in rSegs)
             {
-                if (ril.MidPoint.DistanceTo(new MyPoint((line.From + line.To) / 2)) > 0.001)
+                if (rightInterface.MidPoint.DistanceTo(new MyPoint((line.From + line.To) / 2)) > 0.001)
                 {
                     curves.Add(line.ToNurbsCurve());
                 }

@@ -1500,7 +1500,7 @@ namespace AutoPlanning
                     {
                         foreach (var dualComposition in a.CreateDualComposition(b))
                         {
-                            bool flag = false;
+                            bool added = false;
                             // Compositions are put into the first connector that includes them. A
                             // new connector is created only when none matches.
                             foreach (var connector in MainViewModel.Instance.ConnectorList)
@@ -1508,11 +1508,11 @@ namespace AutoPlanning
                                 if (dualComposition.IncludeInConnector(connector))
                                 {
                                     connector.DualCompositionList.Add(dualComposition);
-                                    flag = true;
+                                    added = true;
                                     break;
                                 }
                             }
-                            if (!flag)
+                            if (!added)
                             {
                                 var connector = new MainViewModel.Connector(
                                     dualComposition.LeftUnitTag,

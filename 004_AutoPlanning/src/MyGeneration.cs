@@ -342,13 +342,13 @@ namespace AutoPlanning
             return OriginalBuildings.Select(buildings => buildings.Select(b => new Building(b)).ToList()).ToList();
         }
 
-        private void MASComplete(MASGenerator Gen)
+        private void MASComplete(MASGenerator generator)
         {
-            Buildings = Gen.Run();
+            Buildings = generator.Run();
             // A generator fitness above 0.9 marks the option invalid. Only valid options get an
             // ID, are registered in DesignOptions.Options, and get output data.
-            IsValid = Gen.Fitness > 0.9 ? false : true;
-            Fitness = Gen.Fitness;
+            IsValid = generator.Fitness > 0.9 ? false : true;
+            Fitness = generator.Fitness;
 
             if (IsValid)
             {
@@ -367,8 +367,8 @@ namespace AutoPlanning
             IsValid = true;
             if (IsValid)
             {
-                var Gen = new MASGenerator(firstPhaseBuildings, AlgorithmIndex, false, true, 0);
-                MASComplete(Gen);
+                var generator = new MASGenerator(firstPhaseBuildings, AlgorithmIndex, false, true, 0);
+                MASComplete(generator);
             }
         }
 

@@ -453,7 +453,7 @@ namespace AutoPlanning
             ratios = new double[nums.Length];
             for (int i = 0; i < nums.Length; i++)
             {
-                ratios[i] = (double)nums[i] / total * 100;
+                ratios[i] = nums[i] / total * 100;
             }
         }
         void CalRatio(int[] nums, out double[] ratios, out double total)
@@ -462,7 +462,7 @@ namespace AutoPlanning
             ratios = new double[nums.Length];
             for (int i = 0; i < nums.Length; i++)
             {
-                ratios[i] = (double)nums[i] / total * 100;
+                ratios[i] = nums[i] / total * 100;
             }
         }
 

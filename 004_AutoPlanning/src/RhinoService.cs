@@ -21,9 +21,9 @@ public class RhinoService : IRhinoService
         {
             action();
         }
-        catch (Exception ty)
+        catch (Exception ex)
         {
-            MainViewModel.Instance.PubSub.Error = ty.Message;
+            MainViewModel.Instance.PubSub.Error = ex.Message;
         }
     }
 

@@ -419,7 +419,7 @@ namespace AutoPlanning
             //先得到线段两端端点用于运算
             var fromPoint = line.From;
             var toPoint = line.To;
-            var Pro = volume.Profile;
+            var profile = volume.Profile;
             // Edges steeper than maxRotation keep the site angle and are not turned to follow the
             // edge.
             if (Math.Abs((fromPoint.Y - toPoint.Y) / (fromPoint.X - toPoint.X)) > Math.Tan(maxRotation))
@@ -435,7 +435,7 @@ namespace AutoPlanning
                 var newY = new Vector3d(-newX.Y, newX.X, 0);
                 // When the edge is shorter than the building's depth along newY projected on it,
                 // the building is rejected.
-                if (line.Length < Math.Abs(ProjectionLength(newY * Pro.Depth, line)))
+                if (line.Length < Math.Abs(ProjectionLength(newY * profile.Depth, line)))
                 {
                     //若线段长度小于建筑长度，返回false，走不了。否则进行旋转
                     return false;
@@ -444,10 +444,10 @@ namespace AutoPlanning
                 xDirection.Unitize();
                 Vector3d yDirection = new Vector3d(-xDirection.Y, xDirection.X, xDirection.Z);
                 //旋转
-                volume.BuildingTransform(new Plane(fromPoint + xDirection * Pro.Depth / 2, newX, newY), false, true);
+                volume.BuildingTransform(new Plane(fromPoint + xDirection * profile.Depth / 2, newX, newY), false, true);
 
                 // The setback is the width of the rotated length across the edge, plus 13.
-                double dx = Math.Abs(ProjectionLength(newX * Pro.Length, yDirection));
+                double dx = Math.Abs(ProjectionLength(newX * profile.Length, yDirection));
                 offsetDist = dx + 13;
                 //旋转后切掉多余的（建筑留边，出后退距离后面通道用）
                 double heightSet = volume.Height > 27 ? Math.Max(30, 0.5 * volume.Height) : 1.2 * volume.Height;
@@ -458,7 +458,7 @@ namespace AutoPlanning
                 }
                 // The used run is depth plus 1.2 times the spacing, stretched by the slant of newY
                 // against the edge.
-                double temp = Math.Abs((Pro.Depth + heightSet * 1.2) * (newY.Length / (newY * xDirection)));
+                double temp = Math.Abs((profile.Depth + heightSet * 1.2) * (newY.Length / (newY * xDirection)));
 
                 if (line.Length > temp)//放得下时
                 {
@@ -473,7 +473,7 @@ namespace AutoPlanning
             else//线段斜率小于设定值，无需旋转
             {
                 parallelWithLine = true;
-                if (line.Length < Pro.Length)//进深满足时走下去，不满足不能放
+                if (line.Length < profile.Length)//进深满足时走下去，不满足不能放
                 {
                     return false;
                 }
@@ -488,15 +488,15 @@ namespace AutoPlanning
                 var xDirection = toPoint - fromPoint;
                 xDirection.Unitize();
                 var yDirection = new Vector3d(-xDirection.Y, xDirection.X, xDirection.Z);
-                volume.BuildingTransform(new Plane(fromPoint + xDirection * Pro.Length / 2, xDirection, yDirection), false, true);
+                volume.BuildingTransform(new Plane(fromPoint + xDirection * profile.Length / 2, xDirection, yDirection), false, true);
                 //改变建筑物位置信息
                 double heightSet = volume.Height > 27 ? Math.Max(30, 0.5 * volume.Height) : 1.2*volume.Height;
                 // For edges that are not steep, the setback is the depth plus the height spacing.
-                offsetDist = Pro.Depth + heightSet;
+                offsetDist = profile.Depth + heightSet;
                 // Each flat building uses its length plus an 18 unit gap.
-                if (line.Length > Pro.Length + 18)
+                if (line.Length > profile.Length + 18)
                 {                    
-                    line = new Line(fromPoint + (xDirection * (Pro.Length + 18)), toPoint);
+                    line = new Line(fromPoint + (xDirection * (profile.Length + 18)), toPoint);
                 }
                 else
                 {

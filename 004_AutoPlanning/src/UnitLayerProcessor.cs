@@ -69,19 +69,19 @@ public class UnitLayerProcessor
         {
             ProcessHalfArea();
         }
-        catch (InvalidOperationException ex2)
+        catch (InvalidOperationException ex)
         {
-            Message = ex2.Message;
-            throw ex2;
+            Message = ex.Message;
+            throw ex;
         }
         try
         {
             ProcessProfile();
         }
-        catch (InvalidOperationException ex3)
+        catch (InvalidOperationException ex)
         {
-            Message = ex3.Message;
-            throw ex3;
+            Message = ex.Message;
+            throw ex;
         }
         ProcessSuccess = true;
     }
@@ -106,8 +106,7 @@ public class UnitLayerProcessor
                     ProcessSuccess = false;
                     throw new InvalidOperationException(UnitLayer.Name + "户型外轮廓存在未闭合曲线，请检查后重试");
                 }
-                Polyline polyline = default(Polyline);
-                if (!curve.TryGetPolyline(out polyline))
+                if (!curve.TryGetPolyline(out Polyline polyline))
                 {
                     ProcessSuccess = false;
                     throw new InvalidOperationException("无法准确解析" + UnitLayer.Name + "户型外轮廓信息");
@@ -145,8 +144,7 @@ public class UnitLayerProcessor
                     ProcessSuccess = false;
                     throw new InvalidOperationException(UnitLayer.Name + "户型半面积存在未闭合曲线，请检查后重试");
                 }
-                Polyline polyline = default(Polyline);
-                if (!curve.TryGetPolyline(out polyline))
+                if (!curve.TryGetPolyline(out Polyline polyline))
                 {
                     ProcessSuccess = false;
                     throw new InvalidOperationException("无法准确解析" + UnitLayer.Name + "户型半面积线信息");
@@ -163,13 +161,12 @@ public class UnitLayerProcessor
 
     private void ProcessProfile()
     {
-        Curve[] unionCurves = Curve.CreateBooleanUnion((IEnumerable<Curve>)UnitField, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
-        Polyline profile = default(Polyline);
+        Curve[] unionCurves = Curve.CreateBooleanUnion(UnitField, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
         // Only a union that yields exactly one closed polyline is accepted; separate pieces or a
         // curved result fail.
-        if (unionCurves.Length == 1 && unionCurves[0].TryGetPolyline(out profile))
+        if (unionCurves.Length == 1 && unionCurves[0].TryGetPolyline(out Polyline profile))
         {
-            UnitProfile = new Polyline((IEnumerable<Point3d>)profile);
+            UnitProfile = new Polyline(profile);
             return;
         }
         ProcessSuccess = false;

@@ -40,7 +40,7 @@ namespace AutoPlanning.Bound
         {
             ID = id ?? Guid.NewGuid().ToString();
             // The input polyline is copied, so later changes to the caller's polyline do not reach
-            // this shaft.
+            // this bound.
             tempProfile = new Polyline(polyline);
             if (baseOffsetVector == null)
             {
@@ -52,7 +52,7 @@ namespace AutoPlanning.Bound
             }
             BuildingBaseOffsetVector = new Vector3d(buildingBaseOffsetVector);
             // The building plane starts as world XY; SetBaseBuildingPlane must be called to place
-            // the shaft in a rotated or moved building.
+            // the bound in a rotated or moved building.
             BaseBuildingPlane = Plane.WorldXY;
             // SetBasePlane must run before Initialize, because DrawProfile reads BasePlane and
             // CalArea reads the drawn Profile.
@@ -64,18 +64,18 @@ namespace AutoPlanning.Bound
         /// <summary>
         /// Contour of the bound
         /// </summary>
-        /// <param name="airshaft"></param>
-        public FunctionBound(FunctionBound airshaft)
+        /// <param name="bound"></param>
+        public FunctionBound(FunctionBound bound)
         {
-            ID = airshaft.ID;
-            tempProfile = new Polyline(airshaft.tempProfile);
-            BaseOffsetVector = new Vector3d(airshaft.BaseOffsetVector);
-            BuildingBaseOffsetVector = new Vector3d(airshaft.BuildingBaseOffsetVector);
-            BaseBuildingPlane = new Plane(airshaft.BaseBuildingPlane);
+            ID = bound.ID;
+            tempProfile = new Polyline(bound.tempProfile);
+            BaseOffsetVector = new Vector3d(bound.BaseOffsetVector);
+            BuildingBaseOffsetVector = new Vector3d(bound.BuildingBaseOffsetVector);
+            BaseBuildingPlane = new Plane(bound.BaseBuildingPlane);
             SetBasePlane();
             Initialize();
             // The source's current edges carry any mirror already applied to it, as its offset does.
-            ProfileVectors = new List<Vector3d>(airshaft.ProfileVectors);
+            ProfileVectors = new List<Vector3d>(bound.ProfileVectors);
             DrawProfile();
         }
 
@@ -107,11 +107,11 @@ namespace AutoPlanning.Bound
         {
             // The offset is read in building-plane coordinates: offset (2,3,0) on a plane rotated
             // 90 degrees moves the origin 2 along that plane's X axis and 3 along its Y axis.
-            Vector3d bc_dis_v = BuildingBaseOffsetVector.X * BaseBuildingPlane.XAxis
+            Vector3d offset = BuildingBaseOffsetVector.X * BaseBuildingPlane.XAxis
                 + BuildingBaseOffsetVector.Y * BaseBuildingPlane.YAxis
                 + BuildingBaseOffsetVector.Z * BaseBuildingPlane.ZAxis;
-            Point3d new_orig = BaseBuildingPlane.Origin + bc_dis_v;
-            BasePlane = new Plane(new_orig, BaseBuildingPlane.XAxis, BaseBuildingPlane.YAxis);
+            Point3d origin = BaseBuildingPlane.Origin + offset;
+            BasePlane = new Plane(origin, BaseBuildingPlane.XAxis, BaseBuildingPlane.YAxis);
 
         }
 
@@ -177,7 +177,7 @@ namespace AutoPlanning.Bound
 
 
         /// <summary>
-        /// Flips the shaft's position across the building's Y axis without changing its shape.
+        /// Flips the bound's position across the building's Y axis without changing its shape.
         /// </summary>
         void MirrorLocationInBuilding()
         {
